@@ -1,0 +1,106 @@
+using ET9300Utilities.ApplicationHandler.Tests;
+using System;
+
+namespace ET9300Utilities.ApplicationHandler
+{
+    #region uint32 ObjectType
+
+    /// <summary>
+    /// Object code (DS-301, V4)
+    /// </summary>
+    public enum ObjectCode
+    {
+        /// <summary>
+        /// undefined object code, EasySpecIndex feature only
+        /// </summary>
+        NotSet = 0x00,
+
+        /// <summary>
+        /// DS-301
+        /// </summary>
+        Variable = 0x7,
+
+        /// <summary>
+        /// DS-301
+        /// </summary>
+        Array = 0x8,
+
+        /// <summary>
+        /// DS-301
+        /// </summary>
+        Record = 0x9
+    }
+    #endregion
+
+    #region EntryFlags and more
+
+    /// <summary>
+    /// Entry requirement; nd is the default value 0.
+    /// </summary>
+    public enum EntryRequired
+    {
+        nd = 0,
+        m,
+        o,
+        c,
+        r
+    }
+
+    /// <summary>
+    /// Access bits split into read and write groups, three flags each; ronly, wonly and rw are the
+    /// unions of those groups.
+    /// </summary>
+    [Flags]
+    public enum EntryFlags
+    {
+        none = 0,
+        rP = 0x1,
+        rS = 0x2,
+        rO = 0x4,
+        ronly = rP | rS | rO,
+        wP = 0x8,
+        wS = 0x10,
+        wO = 0x20,
+        wonly = wP | wS | wO,
+        /// <summary>
+        /// rw is 0x3F, all six access bits, with no mapping or backup bits.
+        /// </summary>
+        rw = ronly | wonly,
+        mapRxPDO = 0x40,
+        mapTxPDO = 0x80,
+        backup = 0x100,
+        setting = 0x200
+    }
+
+    #endregion
+
+    #region ObjectDictionary columns
+
+    /// <summary>
+    /// The numeric values follow declaration order, starting at Index = 0.
+    /// </summary>
+    public enum ColumnType : uint
+    {
+        Index,
+        Subindex,
+        Name,
+        Comment,
+        Category,
+        DataType,
+        Access,
+        RxTxMappable,
+        Backup,
+        Setting,
+        DefaultData,
+        MaxData,
+        MinData,
+        ObjectCode,
+        CoEReadCallback,
+        CoEWriteCallback,
+        TestFlags,
+        DefaultValue,
+        MaxValue,
+        MinValue
+    }
+    #endregion
+}
