@@ -315,7 +315,7 @@ namespace ET9300Utilities.ApplicationHandler
 			#endregion
 			
 			#region manadotory/recommend
-			if(_BaseEntry.Required != Tests.ScriptGenerationCondition.undefined)
+			if(_BaseEntry.Required != EntryRequired.nd)
 			{
 				xwriter.WriteStartElement("Category");
 				xwriter.WriteAttributeString("Value", _BaseEntry.Required.ToString());

@@ -40,6 +40,7 @@ namespace ET9300Utilities.ApplicationHandler
     public enum EntryRequired
     {
         nd = 0,
+        None = nd,
         m,
         o,
         c,
@@ -69,7 +70,10 @@ namespace ET9300Utilities.ApplicationHandler
         mapRxPDO = 0x40,
         mapTxPDO = 0x80,
         backup = 0x100,
-        setting = 0x200
+        setting = 0x200,
+        ReadOnly = ronly,
+        Mappable = mapRxPDO | mapTxPDO,
+        PreOP = ronly | wP
     }
 
     #endregion
@@ -82,25 +86,57 @@ namespace ET9300Utilities.ApplicationHandler
     public enum ColumnType : uint
     {
         Index,
+        INDEX = Index,
         Subindex,
+        SI = Subindex,
         Name,
+        NAME = Name,
         Comment,
+        DESCRIPTION = Comment,
         Category,
+        M_O_C = Category,
         DataType,
+        DATATYPE = DataType,
         Access,
+        ACCESS = Access,
         RxTxMappable,
+        RXPDO = RxTxMappable,
         Backup,
+        NV = Backup,
         Setting,
+        EXT_NV = Setting,
         DefaultData,
+        DEFAULT = DefaultData,
         MaxData,
+        MAX = MaxData,
         MinData,
+        MIN = MinData,
         ObjectCode,
+        OBJECT_CODE = ObjectCode,
         CoEReadCallback,
+        COE_READ = CoEReadCallback,
         CoEWriteCallback,
+        COE_WRITE = CoEWriteCallback,
         TestFlags,
+        TEST_FLAGS = TestFlags,
         DefaultValue,
+        DEFAULT_VALUE = DefaultValue,
         MaxValue,
-        MinValue
+        MAX_VALUE = MaxValue,
+        MinValue,
+        MIN_VALUE = MinValue
+    }
+    #endregion
+
+    #region CoE data types
+
+    /// <summary>
+    /// CoE data type codes (index of the data type object)
+    /// </summary>
+    public enum DataType : ushort
+    {
+        NULL = 0x0000,
+        UNSIGNED32 = 0x0007
     }
     #endregion
 }

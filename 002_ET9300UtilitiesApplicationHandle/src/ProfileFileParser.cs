@@ -1,7 +1,120 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+
 namespace ET9300Utilities.ApplicationHandler
 {
     public class ProfileFileParser : OdFileHandler
     {
+        /// <summary>
+        /// Table columns a profile file is converted to (the headline of the table layout)
+        /// </summary>
+        private static readonly string[] Columns = { "Index", "SI", "DataType", "Name", "Access", "RX/TX", "B/S", "M/O/C", "Default Value", "Min Value", "Max Value", "ObjectCode", "Description", "TestFlags" };
+
+        /// <summary>
+        /// Parses the first profile of a profile file.
+        /// </summary>
+        public override ObjectInfoCollection ParseFile(string odFile)
+        {
+            ProfileRangeCollection profileranges = GetProfileRanges(odFile);
+            if (profileranges.Count == 0)
+            {
+                throw new ProfileNotFoundException("No Profile/Object dictionary defined");
+            }
+            return GetObjectDictionary(profileranges[0]);
+        }
+
+        /// <summary>
+        /// Reads the "Profile" elements of a profile file. Their attributes (DeviceProfile, ModuleProfile,
+        /// ModuleSubProfile, Name, ModuleIdent, IndexIncrement, PdoIndexIncrement, Reference, Version) are
+        /// the key rows and their "Object" elements (as written by ObjectInfo.CreateProfileElement) the
+        /// rows of a table profile range.
+        /// </summary>
+        public static ProfileRangeCollection GetProfileRanges(string file)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.Load(file);
+            ProfileRangeCollection retVal = new ProfileRangeCollection();
+            foreach (XmlNode profile in doc.SelectNodes("//Profile"))
+            {
+                List<string[]> rows = new List<string[]>();
+                AddKeyRow(rows, profile, "DeviceProfile", "Device Profile");
+                AddKeyRow(rows, profile, "ModuleProfile", "Module Profile");
+                AddKeyRow(rows, profile, "ModuleSubProfile", "Sub Module Profile");
+                AddKeyRow(rows, profile, "ModuleIdent", "Module Ident");
+                AddKeyRow(rows, profile, "IndexIncrement", "IndexIncrement");
+                AddKeyRow(rows, profile, "PdoIndexIncrement", "PdoIndexIncrement");
+                AddKeyRow(rows, profile, "Reference", "OD_Reference");
+                AddKeyRow(rows, profile, "Version", "Version");
+                rows.Add(Columns);
+                foreach (XmlNode obj in profile.SelectNodes("Object"))
+                {
+                    rows.Add(new[] { obj.Attributes["Index"]?.Value, null, null, obj.SelectSingleNode("Name")?.InnerText, null, null, null, null, null, null, null,
+                        obj.Attributes["ObjectCode"]?.Value, obj.SelectSingleNode("Comment")?.InnerText, null });
+                    foreach (XmlNode entry in obj.SelectNodes("Entry"))
+                    {
+                        rows.Add(GetEntryRow(entry));
+                    }
+                }
+
+                string[,] data = new string[rows.Count, Columns.Length];
+                for (int i = 0; i < rows.Count; i++)
+                {
+                    for (int j = 0; j < rows[i].Length; j++)
+                    {
+                        data[i, j] = rows[i][j];
+                    }
+                }
+                retVal.Add(new ProfileRange(new DataTable(data) { Name = profile.Attributes["Name"]?.Value }));
+            }
+            return retVal;
+        }
+
+        private static void AddKeyRow(List<string[]> rows, XmlNode profile, string attribute, string key)
+        {
+            if (profile.Attributes[attribute] != null)
+            {
+                string[] row = new string[Columns.Length];
+                row[0] = key;
+                row[1] = profile.Attributes[attribute].Value.Replace("#x", "0x");
+                row[2] = profile.Attributes["Name"]?.Value;
+                rows.Add(row);
+            }
+        }
+
+        private static string[] GetEntryRow(XmlNode entry)
+        {
+            string text(string name) => entry.SelectSingleNode(name)?.InnerText;
+
+            string datatype = text("DataType");
+            if (string.IsNullOrEmpty(datatype))
+            {
+                datatype = "pad_" + text("BitLength");
+            }
+
+            // access lists such as "rP,rS,wO" become "RDPREOPSAFEOP,WROP"
+            string access = text("Access");
+            if (access != null && access.Contains(","))
+            {
+                string read = (access.Contains("rP") ? "PREOP" : "") + (access.Contains("rS") ? "SAFEOP" : "") + (access.Contains("rO") ? "OP" : "");
+                string write = (access.Contains("wP") ? "PREOP" : "") + (access.Contains("wS") ? "SAFEOP" : "") + (access.Contains("wO") ? "OP" : "");
+                access = string.Join(",", new[] { read.Length > 0 ? "RD" + read : null, write.Length > 0 ? "WR" + write : null }.Where(x => x != null));
+            }
+
+            string mapping = text("PdoMapping") ?? string.Empty;
+            mapping = (mapping.Contains("r") ? "RX" : "") + (mapping.Contains("t") ? "TX" : "");
+            string storage = (text("Backup") == "true" ? "b" : "") + (text("Setting") == "true" ? "s" : "");
+
+            List<string> testflags = new List<string>();
+            foreach (XmlNode alt in entry.SelectNodes("AlternativeName"))
+            {
+                testflags.Add(alt.InnerText.StartsWith("REGEX:") ? "Regex_Name : " + alt.InnerText.Substring(6) : "Alt_Name : " + alt.InnerText);
+            }
+
+            return new[] { null, entry.Attributes["Subindex"]?.Value, datatype, text("Name"), access, mapping, storage,
+                entry.SelectSingleNode("Category/@Value")?.Value, text("DefaultValue"), text("MinValue"), text("MaxValue"), null, text("Comment"), string.Join("|", testflags) };
+        }
+
         public static ObjectInfoCollection GetObjectDictionary(DataTable rawData)
         {
             // Only the first profile range found in the table is parsed; any further ranges are

@@ -37,7 +37,7 @@ namespace ET9300Utilities.ApplicationHandler
                             }
                             // Each range works on its own copy of the column span, so header
                             // updates inside ProfileRange do not touch dt.
-                            Add(new ProfileRange(dt.Copy(headerIndexes[j], lastCol)));
+                            Add(new ProfileRange(dt.Copy(headerIndexes[j], lastCol - headerIndexes[j] + 1)));
                             // With stopOnFirstProfileRange set, only the first column group of the
                             // first headline row is read.
                             if (stopOnFirstProfileRange)

@@ -428,7 +428,7 @@ namespace ET9300Utilities.ApplicationHandler
                     }
                     else if (ContainsModules && ObjectDictionary.Contains(0xF030))
                     {
-                        foreach (EntryInfo e3 in ObjectDictionary[0xF030].Entries)
+                        foreach (EntryInfo e3 in ObjectDictionary[(ushort)0xF030].Entries)
                         {
                             if (e3.Subindex != 0)
                             {

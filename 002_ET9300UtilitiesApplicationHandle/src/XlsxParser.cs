@@ -8,7 +8,6 @@ using System.Linq;
 using S = DocumentFormat.OpenXml.Spreadsheet;
 using W = DocumentFormat.OpenXml.Wordprocessing;
 
-using ET9300Utilities.Tools;
 using ET9300Utilities.ApplicationHandler;
 
 
