@@ -651,7 +651,6 @@ namespace ET9300Utilities.ApplicationHandler
                     if (sub.SelectSingleNode("SubIdx") == null && subType != null && dataTypes.TryGetValue(subType, out arrayType))
                     {
                         // array elements: one entry per element of the array type
-                        obj.ReqObjectCode = ObjectCode.Array;
                         int elements;
                         int.TryParse(arrayType.SelectSingleNode("ArrayInfo/Elements")?.InnerText, out elements);
                         int lBound;
@@ -672,8 +671,6 @@ namespace ET9300Utilities.ApplicationHandler
                         subName = null;
                     obj.AddEntry(CreateEntry(obj, si, subName, subType, sub.SelectSingleNode("BitSize")?.InnerText, sub.SelectSingleNode("Flags")));
                 }
-                if (obj.ReqObjectCode == ObjectCode.NotSet)
-                    obj.ReqObjectCode = ObjectCode.Record;
 
                 foreach (XmlNode info in node.SelectNodes("Info/SubItem"))
                 {
@@ -685,7 +682,8 @@ namespace ET9300Utilities.ApplicationHandler
             }
             else
             {
-                EntryInfo ei = CreateEntry(obj, 0, null, type, node.SelectSingleNode("BitSize")?.InnerText, node.SelectSingleNode("Flags"));
+                // the value of a variable carries the object's name
+                EntryInfo ei = CreateEntry(obj, 0, obj.IsNameDefined ? obj.Name : null, type, node.SelectSingleNode("BitSize")?.InnerText, node.SelectSingleNode("Flags"));
                 SetInfo(ei, node.SelectSingleNode("Info"));
                 obj.AddEntry(ei);
             }
