@@ -8,9 +8,8 @@ using System.Text;
 using System.Xml;
 using System.Xml.Schema;
 using ET9300Utilities.ApplicationHandler;
-using ET9300Utilities.FileParser;
-using ET9300Utilities.Ipxactf;
 using ET9300Utilities.SystemFunctions;
+using ET9300Utilities.ET9300Project.GenericSettingOption;
 
 namespace ET9300Utilities.ET9300Project
 {

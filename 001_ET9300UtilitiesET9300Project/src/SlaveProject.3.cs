@@ -1,11 +1,11 @@
 using ET9300Utilities;
 using ET9300Utilities.ApplicationHandler;
-using ET9300Utilities.Classes;
 using ET9300Utilities.ET9300Project.Configuration;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using ET9300Utilities.ET9300Project.GenericSettingOption;
 
 
 namespace ET9300Utilities.ET9300Project
@@ -445,7 +445,7 @@ namespace ET9300Utilities.ET9300Project
 
             try
             {
-                SlaveFileCollection applfiles = SlaveFile.CreateApplicationSlaveFiles(Application);
+                SlaveFile[] applfiles = SlaveFile.CreateApplicationSlaveFiles(Application);
 
                 foreach (SlaveFile file in applfiles)
                 {

@@ -1018,7 +1018,7 @@ namespace ET9300Utilities.ET9300Project
                     // It is marked Conditional and read-only, and it is added before the subindex
                     // 1 entry.
                     entry = new EntryInfo(obj);
-                    entry.Required = EntryRequired.Conditional;
+                    entry.Required = EntryRequired.c;
                     entry.Flags |= EntryFlags.RO;
                     obj.AddEntry(entry);
                     obj.AddEntry(new EntryInfo(obj, 1, string.Empty, "UINT32", EntryFlags.RO, "20003070"));
@@ -1033,7 +1033,7 @@ namespace ET9300Utilities.ET9300Project
                     // optional objects with 0 bits
                     obj = new ObjectInfo(0x1A02, "TxPDO-Map", ObjectCode.Record);
                     entry = new EntryInfo(obj);
-                    entry.Required = EntryRequired.Conditional;
+                    entry.Required = EntryRequired.c;
                     entry.Flags |= EntryFlags.RO;
                     obj.AddEntry(entry);
                     obj.AddEntry(new EntryInfo(obj, 1, string.Empty, "UINT32", EntryFlags.RO, "10002060"));
@@ -1048,7 +1048,7 @@ namespace ET9300Utilities.ET9300Project
                         obj = new ObjectInfo(0x1AFF, "TxPDO-Map Esm variables", ObjectCode.Record);
 
                         entry = new EntryInfo(obj);
-                        entry.Required = EntryRequired.Conditional;
+                        entry.Required = EntryRequired.c;
                         entry.Flags |= EntryFlags.RO;
                         obj.AddEntry(entry);
 

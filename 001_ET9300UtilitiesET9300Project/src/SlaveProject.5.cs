@@ -4,6 +4,7 @@ using System.IO;
 using ET9300Utilities.ApplicationHandler;
 using ET9300Utilities.ET9300Project.ESI;
 using System.Globalization;
+using ET9300Utilities.ET9300Project.GenericSettingOption;
 
 namespace ET9300Utilities.ET9300Project
 {

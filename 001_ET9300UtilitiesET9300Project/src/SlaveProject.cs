@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
+using ET9300Utilities.ET9300Project.GenericSettingOption;
 
 namespace ET9300Utilities.ET9300Project
 {

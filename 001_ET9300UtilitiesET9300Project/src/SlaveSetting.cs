@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 
 using ET9300Utilities.ET9300Project.Properties;
 using ET9300Utilities.ET9300Project.Configuration;
+using ET9300Utilities.ET9300Project.GenericSettingOption;
 
 namespace ET9300Utilities.ET9300Project
 {

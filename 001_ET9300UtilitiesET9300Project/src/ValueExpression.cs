@@ -1,6 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using ET9300Utilities.ExpressionHandler;
 
 namespace ET9300Utilities.ET9300Project
 {

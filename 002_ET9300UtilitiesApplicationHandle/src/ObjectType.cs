@@ -19,6 +19,7 @@ namespace ET9300Utilities.ApplicationHandler
         /// DS-301
         /// </summary>
         Variable = 0x7,
+        Var = Variable,
 
         /// <summary>
         /// DS-301
@@ -73,7 +74,25 @@ namespace ET9300Utilities.ApplicationHandler
         setting = 0x200,
         ReadOnly = ronly,
         Mappable = mapRxPDO | mapTxPDO,
-        PreOP = ronly | wP
+        PreOP = ronly | wP,
+        None = none,
+        RO = ronly,
+        WO = wonly,
+        RW = rw,
+        ReadPreOp = rP,
+        ReadPreop = rP,
+        ReadSafeOp = rS,
+        ReadSafeop = rS,
+        ReadOp = rO,
+        WritePreOp = wP,
+        WritePreop = wP,
+        WriteSafeOp = wS,
+        WriteSafeop = wS,
+        WriteOp = wO,
+        RXPDO = mapRxPDO,
+        TXPDO = mapTxPDO,
+        Backup = backup,
+        Setting = setting
     }
 
     #endregion

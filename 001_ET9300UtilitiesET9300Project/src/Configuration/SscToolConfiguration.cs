@@ -589,9 +589,7 @@ namespace ET9300Utilities.ET9300Project.Configuration
                             attrib = xNode.Attributes["SrcDefaultOutput"];
                             if (attrib != null)
                             {
-                                // Output is never set in this class, so this throws unless
-                                // OutputType is created elsewhere; the catch below logs the error
-                                // and rethrows it.
+                                pconfig.Output = new OutputType();
                                 pconfig.Output.ESIFolder = attrib.Value;
                                 pconfig.Output.SourceFolder = attrib.Value;
                             }

@@ -2137,7 +2137,7 @@ namespace ET9300Utilities.ET9300Project.ESI
                     EntryInfo entrysi0 = Oi.Entries.First();
                     // A PDO is optional only if its subindex 0 is marked optional. It is
                     // configurable (Fixed=false) only if subindex 0 is writable in PreOp.
-                    if (entrysi0.Subindex == 0 && entrysi0.Required == EntryRequired.OPTIONAL)
+                    if (entrysi0.Subindex == 0 && entrysi0.Required == EntryRequired.o)
                     {
                         attr.Value = "false";
                     }
