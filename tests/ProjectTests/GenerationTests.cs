@@ -1,0 +1,75 @@
+using System.IO;
+using System.Linq;
+using System.Xml;
+using ET9300Utilities.ApplicationHandler;
+using ET9300Utilities.ET9300Project;
+using Xunit;
+
+namespace ET9300Utilities.Tests.ProjectTests
+{
+    public class GenerationTests
+    {
+        private const string MainC = "<File Name=\"main.c\" Type=\"source\">\n#if FOE_SUPPORTED\nint foe = 1;\n#else\nint foe = 0;\n#endif\n/*CODE_INSERT_START (DEVICE_NAME)*/\nold\n/*CODE_INSERT_END*/\n</File>";
+
+        private static SlaveProject CreateProjectWithApplication(string dir)
+        {
+            ProjectData.WriteConfiguration(dir, MainC, "", new[] { "CREATE_EEPROM_CONTENT", "bool", "1", "EEPROM" });
+            var project = new SlaveProject(dir);
+            string csv = Path.Combine(dir, "MyApp.csv");
+            File.WriteAllLines(csv, new[] { "Device Profile;5001;MyApp", "Index;SI;DataType;Name;Access;RX/TX;Default",
+                "0x6000;0;UINT32;Status;ro;TX;0x0000", "0x7000;;;Outputs", ";1;UINT8;Level;rw;RX;0x00", ";2;UINT8;Mode;rw;RX;0x00" });
+            project.Application = project.ParseApplicationFile(csv);
+            return project;
+        }
+
+        [Fact]
+        public void ImportedApplicationAddsFilesSettingsAndObjects()
+        {
+            SlaveProject project = CreateProjectWithApplication(TestData.NewFolder());
+
+            Assert.Equal(new[] { "MyApp.c", "MyApp.h", "MyAppObjects.h" }, project.SlaveFiles.Cast<SlaveFile>().Select(x => x.Name).Where(x => x.StartsWith("MyApp")).ToArray());
+            Assert.Equal("#include \"MyApp.h\"", project.SlaveSettings["APPLICATION_FILE"].Value);
+            Assert.Equal((ushort)4, project.SlaveSettings["MAX_PD_INPUT_SIZE"].FormattedValue);
+            Assert.Equal(new ushort[] { 0x1600, 0x1A00, 0x1C12, 0x1C13 }, project.Application.ObjectDictionary.Select(x => x.Index).Where(x => x < 0x6000).ToArray());
+
+            ObjectInfoCollection od = project.GetObjectDictionary();
+            Assert.Equal("89130000", od[(ushort)0x1000].Entries[0].DefaultData);
+            Assert.Equal("09000000", od[(ushort)0x1018].Entries[1].DefaultData);
+            Assert.True(od.Contains((ushort)0x7000));
+        }
+
+        [Fact]
+        public void GeneratesSourceFilesAndDeviceDescription()
+        {
+            string dir = TestData.NewFolder();
+            SlaveProject project = CreateProjectWithApplication(dir);
+            string src = Path.Combine(dir, "src");
+
+            project.CreateNewSourceFiles(src);
+
+            string main = File.ReadAllText(Path.Combine(src, "main.c"));
+            Assert.Contains("int foe = 1;", main);
+            Assert.DoesNotContain("foe = 0", main);
+            Assert.Contains("MyApp", main);
+            string ecatDef = File.ReadAllText(Path.Combine(src, "ecat_def.h"));
+            Assert.Contains("#define SSC_VERSION_MINOR 13", ecatDef);
+            Assert.Contains("#define VENDOR_ID                                 0x00000009", ecatDef);
+            Assert.Contains("0x80, 0x03, 0x00, 0x6E", File.ReadAllText(Path.Combine(src, "eeprom.h")));
+            Assert.True(File.Exists(Path.Combine(src, "MyAppObjects.h")));
+
+            string esi = Path.Combine(dir, "esi.xml");
+            project.CreateDeviceDescription(esi);
+            var doc = new XmlDocument();
+            doc.Load(esi);
+            XmlNode device = doc.SelectSingleNode("/EtherCATInfo/Descriptions/Devices/Device");
+            Assert.Equal("#x00000009", doc.SelectSingleNode("/EtherCATInfo/Vendor/Id").InnerText);
+            Assert.Equal("#x00000123", device.SelectSingleNode("Type/@ProductCode").Value);
+            Assert.Equal(new[] { "MBoxOut", "MBoxIn", "Outputs", "Inputs" }, device.SelectNodes("Sm").Cast<XmlNode>().Select(x => x.InnerText).ToArray());
+            Assert.Equal(new[] { "#x7000", "#x7000" }, device.SelectNodes("RxPdo/Entry/Index").Cast<XmlNode>().Select(x => x.InnerText).ToArray());
+            Assert.Equal("true", device.SelectSingleNode("Mailbox/CoE/@CompleteAccess").Value);
+            Assert.NotNull(device.SelectSingleNode("Mailbox/FoE"));
+            Assert.NotNull(device.SelectSingleNode("Profile/Dictionary/Objects/Object[Index='#x6000']"));
+            Assert.Equal("2048", device.SelectSingleNode("Eeprom/ByteSize").InnerText);
+        }
+    }
+}
