@@ -335,7 +335,7 @@ namespace ET9300Utilities.ET9300Project
             // The versions are compared as strings with String.CompareTo, not as numeric versions.
             // A configuration older than the minimum predefined-configuration version is rejected
             // unless errors are ignored.
-            if (this.PredefConfigSscVersion.CompareTo(configuration.SSCVersion) > 0)
+            if (this.PredefConfigSscVersion?.CompareTo(configuration.SSCVersion) > 0)
             {
                 if (IgnoreErrors)
                 {

@@ -157,6 +157,7 @@ namespace ET9300Utilities.ET9300Project.Configuration
                                 retVal.Configurations = new List<ConfigurationType>();
                             }
                             retVal.Configurations.Add(new ConfigurationType(sscproject));
+                            retVal.Configurations[0].GatherAdditionalInformation(retVal);
                         }
                     }
                     catch (Exception err)

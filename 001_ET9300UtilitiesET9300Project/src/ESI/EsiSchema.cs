@@ -142,6 +142,15 @@ namespace ET9300Utilities.ET9300Project.ESI
 
         [XmlIgnore()]
         public ItemChoiceType8 ItemElementName { get; set; }
+
+        /// <summary>
+        /// Further elements and attributes, e.g. added by ESI fragments
+        /// </summary>
+        [XmlAnyElement()]
+        public XmlElement[] Any { get; set; }
+
+        [XmlAnyAttribute()]
+        public XmlAttribute[] AnyAttr { get; set; }
     }
 
     [Serializable()]
