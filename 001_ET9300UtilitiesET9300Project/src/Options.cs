@@ -925,7 +925,7 @@ namespace ET9300Utilities.ET9300Project
             CreateOptionElement(root, "CheckForUpdatesOnline", this.CheckForUpdatesOnline);
 
            // create configuration links
-            this._ConfigLinks.CreateConfigLinksNode(root);
+            this._ConfigLinks?.CreateConfigLinksNode(root);
 
             // Overwrites the whole file; options that are not written above are dropped from it.
             doc.Save(this._OptionFile);

@@ -1268,7 +1268,7 @@ namespace ET9300Utilities.ET9300Project
                             xNode = xSM.Attributes["StartAddress"];
                             if (xNode != null)
                             {
-                                lsettings.Add(new SlaveSetting(SettingNames.DefMbxReadAddress, xNode.Value));
+                                lsettings.Add(new SlaveSetting(SettingNames.DefMbxWriteAddress, xNode.Value));
                             }
                             xNode = xSM.Attributes["MaxSize"];
                             if (xNode != null)
@@ -1285,7 +1285,7 @@ namespace ET9300Utilities.ET9300Project
                             xNode = xSM.Attributes["StartAddress"];
                             if (xNode != null)
                             {
-                                lsettings.Add(new SlaveSetting(SettingNames.DefMbxWriteAddress, xNode.Value));
+                                lsettings.Add(new SlaveSetting(SettingNames.DefMbxReadAddress, xNode.Value));
                             }
                             break;
                         case "Outputs":

@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using ET9300Utilities.ET9300Project;
+using ET9300Utilities.ET9300Project.ESI;
+using Xunit;
+
+namespace ET9300Utilities.Tests.ProjectTests
+{
+    public class MaintenanceTests
+    {
+        private const string MainC = "<File Name=\"main.c\" Type=\"source\">/**\n\\addtogroup Main Main program\n\\version 5.13\n&lt;br&gt;Changes to version V5.12:&lt;br&gt;\nV5.13 MAIN1: first change\ncontinued\nV5.12 MAIN2: older change\n*/\nint main(void){return 0;}</File>";
+
+        [Fact]
+        public void AppliesThePatchAndEvaluatesConflicts()
+        {
+            string dir = TestData.NewFolder();
+            string patch = "<File Name=\"fix.patch\" Type=\"patch\">--- main.c\n+++ main.c\n@@ -9,1 +9,2 @@\n int main(void){return 0;}\n+/*patched*/</File>";
+            string conflicts = "<SettingConflicts><SettingConflict Define=\"FOE_SUPPORTED\" LinkedExpression=\"&amp;&amp; !MAILBOX_SUPPORTED\" Type=\"error\">FoE needs a mailbox</SettingConflict></SettingConflicts>";
+            ProjectData.WriteConfiguration(dir, MainC + patch, conflicts);
+            var project = new SlaveProject(dir);
+
+            string src = Path.Combine(dir, "src");
+            project.CreateNewSourceFiles(src);
+            string[] main = File.ReadAllLines(Path.Combine(src, "main.c"));
+            Assert.Equal("/*patched*/", main.Last(x => x.Length > 0));
+            Assert.Contains("\\version 5.13.1", main);
+
+            SettingsConflict conflict = project.Conflicts.Single();
+            Assert.False(conflict.Active);
+            project.SlaveSettings["MAILBOX_SUPPORTED"].Value = "0";
+            Assert.True(conflict.Active);
+            Assert.Equal(ConflictType.Error, conflict.InfoType);
+        }
+
+        [Fact]
+        public void MigratesAnOlderProject()
+        {
+            string oldDir = TestData.NewFolder();
+            string file = ProjectData.WriteConfiguration(oldDir, MainC, "", new[] { "DEVICE_NAME", "string(32)", "OldDevice", "SLAVE_INFORMATION" });
+            File.WriteAllText(file, File.ReadAllText(file).Replace("SSCVersion=\"5.13\"", "SSCVersion=\"5.12\"").Replace("MinSSCVersion=\"5.13\"", "MinSSCVersion=\"5.12\""));
+            var oldProject = new SlaveProject(oldDir);
+
+            string newDir = TestData.NewFolder();
+            ProjectData.WriteConfiguration(newDir, MainC, "<Migrations><Migration From=\"5.12\" To=\"5.13\"><InterfaceChanges HwInterface=\"true\" ApplInterface=\"false\"/>" +
+                "<Settings><Setting CodeDefine=\"NEW_FEATURE\" Type=\"new\" ValueType=\"bool\" Value=\"1\"/><Setting CodeDefine=\"EOE_SUPPORTED\" Type=\"delete\"/></Settings>migrate</Migration></Migrations>");
+            var newProject = new SlaveProject(newDir);
+
+            MigrationResult result = newProject.AdaptProject(oldProject);
+
+            Assert.True(result.succeed, result.ResultText);
+            Assert.True(result.HwInterfaceChanged);
+            Assert.Equal("OldDevice", newProject.SlaveSettings["DEVICE_NAME"].Value);
+        }
+
+        [Fact]
+        public void ReadsTheChangeLogOfAFile()
+        {
+            string dir = TestData.NewFolder();
+            ProjectData.WriteConfiguration(dir, MainC);
+            SlaveFile file = new SlaveProject(dir).SlaveFiles["main.c"];
+
+            Assert.Equal("5.13", file.Version);
+            Assert.Equal("Main Main program", file.Summary);
+            var logs = file.HistoryLog.ToList();
+            logs.Sort(new SlaveFileChangeLogComparer("FileVersion", SortOrder.ascending));
+            Assert.Equal(new[] { "MAIN2", "MAIN1" }, logs.Select(x => x.CodeMarkup).ToArray());
+            Assert.Equal("first change ; continued", logs[1].Description.Trim());
+        }
+
+        [Fact]
+        public void EsiUtilitiesReadAndCombineDeviceDescriptions()
+        {
+            string dir = TestData.NewFolder();
+            ProjectData.WriteConfiguration(dir, MainC);
+            var project = new SlaveProject(dir);
+            string esi = Path.Combine(dir, "dev.xml");
+            project.CreateDeviceDescription(esi);
+
+            SlaveSetting[] settings = SlaveSetting.ParseESI(esi);
+            Assert.Equal("#x1000", settings.Single(x => x.Name == "DEF_MBX_WRITE_ADDRESS").Value);
+            Assert.Equal("#x1080", settings.Single(x => x.Name == "DEF_MBX_READ_ADDRESS").Value);
+            Assert.Equal("0x00000123", settings.Single(x => x.Name == "PRODUCT_CODE").Value);
+
+            string second = Path.Combine(dir, "dev2.xml");
+            File.Copy(esi, second);
+            string combined = Path.Combine(dir, "all.xml");
+            EsiGenerator.CombineEsiFiles(new[] { esi, second }, combined);
+            var doc = new XmlDocument();
+            doc.Load(combined);
+            Assert.Equal(2, doc.SelectNodes("/EtherCATInfo/Descriptions/Devices/Device").Count);
+
+            string od = Path.Combine(dir, "od.xml");
+            EsiGenerator.CreateOfflineDictionary(od, project.GetObjectDictionary(), false);
+            Assert.True(new ET9300Utilities.ApplicationHandler.SlaveApplication(new ListLogger(), od).ObjectDictionary.Contains((ushort)0x1018));
+        }
+
+        [Fact]
+        public void UpdateInfoAndOptionsAreSavedAndRead()
+        {
+            string dir = TestData.NewFolder();
+            string file = Path.Combine(dir, "update.xml");
+            var info = new UpdateInfo() { LatestSscVersion = new Version(5, 13), Patch = "--- a.c" };
+            info.Save(file);
+            UpdateInfo loaded = UpdateInfo.Load(file);
+            Assert.Equal(new Version(5, 13), loaded.LatestSscVersion);
+            Assert.Equal(info.PatchHash, loaded.PatchHash);
+            Assert.NotEqual(info.PatchHash, new UpdateInfo() { Patch = "--- b.c" }.PatchHash);
+
+            string optionFile = Path.Combine(dir, "Options.xml");
+            var options = new Options(optionFile) { AddDeleteComment = true, DependentSettingChangeBehaviour = DependentSettingChange.ApplyReadOnly };
+            options.WriteOptionFile();
+            var read = new Options(optionFile);
+            Assert.True(read.AddDeleteComment);
+            Assert.Equal(DependentSettingChange.ApplyReadOnly, read.DependentSettingChangeBehaviour);
+        }
+    }
+}
