@@ -1703,14 +1703,13 @@ namespace ET9300Utilities.ET9300Project
             {
                 if (collection.Contains(0x1C12))
                 {
-                    // Only the Index property of the stored object is changed. Whether the
-                    // collection's Contains and indexer then find it under the new index depends
-                    // on ObjectInfoCollection.
-                    collection[0x1C12].Index = 0x1C10;
+                    // Only the Index property of the stored object is changed; the collection
+                    // then finds it under the new index.
+                    collection[(ushort)0x1C12].Index = 0x1C10;
                 }
                 if (collection.Contains(0x1C13))
                 {
-                    collection[0x1C13].Index = 0x1C11;
+                    collection[(ushort)0x1C13].Index = 0x1C11;
                 }
             }
 

@@ -36,6 +36,12 @@ namespace ET9300Utilities.Tests.ProjectTests
             Assert.Equal("89130000", od[(ushort)0x1000].Entries[0].DefaultData);
             Assert.Equal("09000000", od[(ushort)0x1018].Entries[1].DefaultData);
             Assert.True(od.Contains((ushort)0x7000));
+
+            // without a mailbox the SM assignment objects move to 0x1C10/0x1C11
+            project.SlaveSettings["MAILBOX_SUPPORTED"].Value = "0";
+            od = project.GetObjectDictionary();
+            Assert.Equal("SyncManager 2 assignment", od[(ushort)0x1C10].Name);
+            Assert.False(od.Contains((ushort)0x1C12));
         }
 
         [Fact]
