@@ -41,6 +41,11 @@ namespace ET9300Utilities.ApplicationHandler
         /// </summary>
         public string SourceCodePrefix => ModuleIdent.HasValue ? string.Format("M{0:X}", ModuleIdent.Value) : null;
 
+        /// <summary>
+        /// The object with the given index, null if it is not defined (as EntryInfoCollection does for sub indexes)
+        /// </summary>
+        public new ObjectInfo this[ushort index] => Contains(index) ? base[index] : null;
+
         public IEnumerable<ObjectInfo> RxPdos => this.Where(x => x.IsRxPdoMappingObject).OrderBy(x => x.Index);
 
         public IEnumerable<ObjectInfo> TxPdos => this.Where(x => x.IsTxPdoMappingObject).OrderBy(x => x.Index);

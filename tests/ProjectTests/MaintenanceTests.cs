@@ -91,6 +91,16 @@ namespace ET9300Utilities.Tests.ProjectTests
             doc.Load(combined);
             Assert.Equal(2, doc.SelectNodes("/EtherCATInfo/Descriptions/Devices/Device").Count);
 
+            // the device of an ESI file takes the objects and PDOs of an application
+            string csv = Path.Combine(dir, "MyApp.csv");
+            File.WriteAllLines(csv, new[] { "Device Profile;5001;MyApp", "Index;SI;DataType;Name;Access;RX/TX;Default", "0x6000;0;UINT32;Status;ro;TX;0x0000" });
+            var app = new ET9300Utilities.ApplicationHandler.SlaveApplication(new ListLogger(), csv);
+            app.AutoCreatePdoMappingObjects(null, false);
+            EsiGenerator.UpdateEsiFile(esi, 1, app);
+            doc.Load(esi);
+            Assert.Equal("#x6000", doc.SelectSingleNode("//Device/TxPdo/Entry/Index").InnerText);
+            Assert.Equal("Status", doc.SelectSingleNode("//Device/Profile/Dictionary/Objects/Object[Index='#x6000']/Name").InnerText);
+
             string od = Path.Combine(dir, "od.xml");
             EsiGenerator.CreateOfflineDictionary(od, project.GetObjectDictionary(), false);
             Assert.True(new ET9300Utilities.ApplicationHandler.SlaveApplication(new ListLogger(), od).ObjectDictionary.Contains((ushort)0x1018));
