@@ -575,9 +575,9 @@ namespace ET9300Utilities.ApplicationHandler
                 retVal |= EntryFlags.mapRxPDO;
             if (mapping.Contains("t"))
                 retVal |= EntryFlags.mapTxPDO;
-            if (IsTrue(flags.SelectSingleNode("Backup")))
+            if (EsiFileHandler.GetBool(flags.SelectSingleNode("Backup")?.InnerText))
                 retVal |= EntryFlags.backup;
-            if (IsTrue(flags.SelectSingleNode("Setting")))
+            if (EsiFileHandler.GetBool(flags.SelectSingleNode("Setting")?.InnerText))
                 retVal |= EntryFlags.setting;
             return retVal;
         }
@@ -597,11 +597,6 @@ namespace ET9300Utilities.ApplicationHandler
                 }
             }
             return retVal;
-        }
-
-        private static bool IsTrue(XmlNode node)
-        {
-            return node != null && (node.InnerText == "1" || node.InnerText.ToLower() == "true");
         }
 
         private static EntryRequired ParseCategory(XmlNode flags)

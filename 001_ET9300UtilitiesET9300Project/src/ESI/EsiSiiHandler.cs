@@ -57,9 +57,9 @@ namespace ET9300Utilities.ET9300Project.ESI
             Array.Copy(config, sii, Math.Min(config.Length, 14));
             sii[14] = Crc8(sii, 14);
 
-            SetUInt32(sii, 0x08, GetUInt32(device.Vendor?.SelectSingleNode("Id")?.InnerText));
-            SetUInt32(sii, 0x0A, GetUInt32(dev.SelectSingleNode("Type/@ProductCode")?.Value));
-            SetUInt32(sii, 0x0C, GetUInt32(dev.SelectSingleNode("Type/@RevisionNo")?.Value));
+            SetUInt32(sii, 0x08, EsiGenerator.GetUint32(device.Vendor?.SelectSingleNode("Id")?.InnerText));
+            SetUInt32(sii, 0x0A, EsiGenerator.GetUint32(dev.SelectSingleNode("Type/@ProductCode")?.Value));
+            SetUInt32(sii, 0x0C, EsiGenerator.GetUint32(dev.SelectSingleNode("Type/@RevisionNo")?.Value));
 
             // words 0x14-0x17: bootstrap mailbox (write offset, size, read offset, size)
             byte[] bootstrap = HexBytes(dev.SelectSingleNode("Eeprom/BootStrap")?.InnerText);
@@ -71,10 +71,10 @@ namespace ET9300Utilities.ET9300Project.ESI
             XmlNode mbxIn = sms.Cast<XmlNode>().FirstOrDefault(x => x.InnerText == "MBoxIn");
             if (mbxOut != null && mbxIn != null)
             {
-                SetUInt16(sii, 0x18, (ushort)GetUInt32(mbxOut.Attributes["StartAddress"]?.Value));
-                SetUInt16(sii, 0x19, (ushort)GetUInt32(mbxOut.Attributes["DefaultSize"]?.Value));
-                SetUInt16(sii, 0x1A, (ushort)GetUInt32(mbxIn.Attributes["StartAddress"]?.Value));
-                SetUInt16(sii, 0x1B, (ushort)GetUInt32(mbxIn.Attributes["DefaultSize"]?.Value));
+                SetUInt16(sii, 0x18, (ushort)EsiGenerator.GetUint32(mbxOut.Attributes["StartAddress"]?.Value));
+                SetUInt16(sii, 0x19, (ushort)EsiGenerator.GetUint32(mbxOut.Attributes["DefaultSize"]?.Value));
+                SetUInt16(sii, 0x1A, (ushort)EsiGenerator.GetUint32(mbxIn.Attributes["StartAddress"]?.Value));
+                SetUInt16(sii, 0x1B, (ushort)EsiGenerator.GetUint32(mbxIn.Attributes["DefaultSize"]?.Value));
             }
             ushort protocols = 0;
             string[] names = { "AoE", "EoE", "CoE", "FoE", "SoE", "VoE" };
@@ -86,7 +86,7 @@ namespace ET9300Utilities.ET9300Project.ESI
             SetUInt16(sii, 0x1C, protocols);
 
             // word 0x3E: EEPROM size in KBit - 1, word 0x3F: version
-            uint byteSize = GetUInt32(dev.SelectSingleNode("Eeprom/ByteSize")?.InnerText);
+            uint byteSize = EsiGenerator.GetUint32(dev.SelectSingleNode("Eeprom/ByteSize")?.InnerText);
             SetUInt16(sii, 0x3E, (ushort)(byteSize >= 128 ? byteSize * 8 / 1024 - 1 : 0));
             SetUInt16(sii, 0x3F, 1);
 
@@ -113,10 +113,10 @@ namespace ET9300Utilities.ET9300Project.ESI
             if (coe != null)
             {
                 byte details = 0x01;
-                details |= IsTrue(coe.Attributes["SdoInfo"]) ? (byte)0x02 : (byte)0;
-                details |= IsTrue(coe.Attributes["PdoAssign"]) ? (byte)0x04 : (byte)0;
-                details |= IsTrue(coe.Attributes["PdoConfig"]) ? (byte)0x08 : (byte)0;
-                details |= IsTrue(coe.Attributes["CompleteAccess"]) ? (byte)0x20 : (byte)0;
+                details |= EsiGenerator.GetBool(coe.Attributes["SdoInfo"]?.Value) ? (byte)0x02 : (byte)0;
+                details |= EsiGenerator.GetBool(coe.Attributes["PdoAssign"]?.Value) ? (byte)0x04 : (byte)0;
+                details |= EsiGenerator.GetBool(coe.Attributes["PdoConfig"]?.Value) ? (byte)0x08 : (byte)0;
+                details |= EsiGenerator.GetBool(coe.Attributes["CompleteAccess"]?.Value) ? (byte)0x20 : (byte)0;
                 data[5] = details;
             }
             data[6] = dev.SelectSingleNode("Mailbox/FoE") != null ? (byte)1 : (byte)0;
@@ -133,11 +133,11 @@ namespace ET9300Utilities.ET9300Project.ESI
             data = new List<byte>();
             foreach (XmlNode sm in sms)
             {
-                data.AddRange(BitConverter.GetBytes((ushort)GetUInt32(sm.Attributes["StartAddress"]?.Value)));
-                data.AddRange(BitConverter.GetBytes((ushort)GetUInt32(sm.Attributes["DefaultSize"]?.Value)));
-                data.Add((byte)GetUInt32(sm.Attributes["ControlByte"]?.Value));
+                data.AddRange(BitConverter.GetBytes((ushort)EsiGenerator.GetUint32(sm.Attributes["StartAddress"]?.Value)));
+                data.AddRange(BitConverter.GetBytes((ushort)EsiGenerator.GetUint32(sm.Attributes["DefaultSize"]?.Value)));
+                data.Add((byte)EsiGenerator.GetUint32(sm.Attributes["ControlByte"]?.Value));
                 data.Add(0);
-                data.Add((byte)GetUInt32(sm.Attributes["Enable"]?.Value));
+                data.Add((byte)EsiGenerator.GetUint32(sm.Attributes["Enable"]?.Value));
                 data.Add((byte)(sm.InnerText == "MBoxOut" ? 1 : sm.InnerText == "MBoxIn" ? 2 : sm.InnerText == "Outputs" ? 3 : sm.InnerText == "Inputs" ? 4 : 0));
             }
             if (data.Count > 0)
@@ -200,11 +200,6 @@ namespace ET9300Utilities.ET9300Project.ESI
             return crc;
         }
 
-        private static bool IsTrue(XmlAttribute attr)
-        {
-            return attr != null && (attr.Value == "1" || attr.Value.ToLower() == "true");
-        }
-
         private static byte[] HexBytes(string hex)
         {
             hex = (hex ?? string.Empty).Trim();
@@ -212,13 +207,6 @@ namespace ET9300Utilities.ET9300Project.ESI
             for (int i = 0; i < bytes.Length; i++)
                 bytes[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
             return bytes;
-        }
-
-        private static uint GetUInt32(string value)
-        {
-            uint val;
-            ET9300Utilities.SystemFunctions.Convert.TryGetUint32(value, out val);
-            return val;
         }
 
         private static void SetUInt16(byte[] sii, int word, ushort value)

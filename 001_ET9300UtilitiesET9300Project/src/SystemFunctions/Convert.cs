@@ -1,5 +1,3 @@
-using System.Globalization;
-
 namespace ET9300Utilities.SystemFunctions
 {
     /// <summary>
@@ -21,13 +19,7 @@ namespace ET9300Utilities.SystemFunctions
         /// </summary>
         public static bool TryGetUint32(string str, out uint val)
         {
-            val = 0;
-            if (string.IsNullOrEmpty(str))
-                return false;
-            str = str.Trim();
-            if (str.StartsWith("0x") || str.StartsWith("#x"))
-                return uint.TryParse(str.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out val);
-            return uint.TryParse(str, NumberStyles.Integer, CultureInfo.InvariantCulture, out val);
+            return ET9300Utilities.ApplicationHandler.EsiFileHandler.TryGetUint32(str, out val);
         }
     }
 }
