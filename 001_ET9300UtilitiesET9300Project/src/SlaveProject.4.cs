@@ -68,7 +68,7 @@ namespace ET9300Utilities.ET9300Project
             entry = new EntryInfo(obj);
 
             obj.Index = 0x1001;
-            obj.ReqObjectCode = ObjectCode.Var;
+            obj.ReqObjectCode = ObjectCode.Variable;
             obj.Name = "Error register";
 
             entry.Subindex = 0;
@@ -87,7 +87,7 @@ namespace ET9300Utilities.ET9300Project
             entry = new EntryInfo(obj);
 
             obj.Index = 0x1008;
-            obj.ReqObjectCode = ObjectCode.Var;  // shall be const, but this could bring up issues in other manufacturers tools...
+            obj.ReqObjectCode = ObjectCode.Variable;  // shall be const, but this could bring up issues in other manufacturers tools...
             obj.Name = "Device name";
 
             entry.Subindex = 0;
@@ -109,7 +109,7 @@ namespace ET9300Utilities.ET9300Project
             entry = new EntryInfo(obj);
 
             obj.Index = 0x1009;
-            obj.ReqObjectCode = ObjectCode.Var;  // shall be const, but this could bring up issues in other manufacturers tools...
+            obj.ReqObjectCode = ObjectCode.Variable;  // shall be const, but this could bring up issues in other manufacturers tools...
             obj.Name = "Manufacturer Hardware version";
 
             entry.Subindex = 0;
@@ -130,7 +130,7 @@ namespace ET9300Utilities.ET9300Project
             entry = new EntryInfo(obj);
 
             obj.Index = 0x100A;
-            obj.ReqObjectCode = ObjectCode.Var;  // shall be const, but this could bring up issues in other manufacturers tools...
+            obj.ReqObjectCode = ObjectCode.Variable;  // shall be const, but this could bring up issues in other manufacturers tools...
             obj.Name = "Manufacturer Software version";
 
             entry.Subindex = 0;

@@ -521,7 +521,7 @@ namespace ET9300Utilities.ApplicationHandler
 
         /// <summary>
         /// Converts a description value to hex digits without prefix. A value prefixed with 0x is
-        /// passed through without its prefix; decimal input is parsed per type. A leading "$" is
+        /// taken without its prefix; decimal input is parsed per type. A leading "$" is
         /// rejected up front.
         /// </summary>
         internal static string GetData(ushort id, string value)
@@ -555,9 +555,7 @@ namespace ET9300Utilities.ApplicationHandler
                             }
                             break;
                         case DataTypeInteger8:
-                            // INTEGER8 is parsed as 16 bits, so -1 gives "FFFF", four digits, not
-                            // one byte.
-                            data = short.Parse(valueuppercase).ToString("X");
+                            data = sbyte.Parse(valueuppercase).ToString("X");
                             break;
                         case DataTypeInteger16:
                             data = short.Parse(valueuppercase).ToString("X");
@@ -576,10 +574,8 @@ namespace ET9300Utilities.ApplicationHandler
                             data = uint.Parse(valueuppercase).ToString("X");
                             break;
                         case DataTypeReal32:
-                            // A float formatted with "X" is not a valid numeric format for
-                            // floating-point values and throws, so decimal real input ends up in
-                            // the catch below.
-                            data = float.Parse(value).ToString("X");
+                            // the bits of the value, as hex text like an integer of 32 bits
+                            data = BitConverter.ToUInt32(BitConverter.GetBytes(float.Parse(value, CultureInfo.InvariantCulture)), 0).ToString("X8");
                             break;
                         case DataTypeVisibleString:
                             var chars = value.ToCharArray();
@@ -601,7 +597,7 @@ namespace ET9300Utilities.ApplicationHandler
                             data = int.Parse(valueuppercase).ToString("X");
                             break;
                         case DataTypeReal64:
-                            data = double.Parse(value).ToString("X");
+                            data = BitConverter.ToUInt64(BitConverter.GetBytes(double.Parse(value, CultureInfo.InvariantCulture)), 0).ToString("X16");
                             break;
                         case DataTypeInteger40:
                             data = long.Parse(valueuppercase).ToString("X");
@@ -702,6 +698,14 @@ namespace ET9300Utilities.ApplicationHandler
             if (data.Length % 2 > 0)
             {
                 data = $"0{data}";
+            }
+
+            // A number is stored with its lowest byte first over the type's full length, as the
+            // other readers do; "0x1234" of an UNSIGNED16 gives "3412".
+            int bits = GetBitLength(GetCoeName(id));
+            if (bits > 0)
+            {
+                data = DataTable.GetHexString("0x" + data.PadLeft((bits + 7) / 8 * 2, '0'));
             }
 
             return data;

@@ -116,9 +116,8 @@ namespace ET9300Utilities.ApplicationHandler
 				testflags |= Tests.TestFlags.wO_optional;
 			}
 			
-			// Empty tokens are kept, so a trailing separator or a double space yields a "" token
-			// that is read as "RO".
-			string[] accessFlags = accessSyntax.Trim().Split(new string[] { ";", ",", " ", "|" }, StringSplitOptions.None);
+			// An empty text is read as "RO"; empty tokens between separators (", ") are skipped.
+			string[] accessFlags = accessSyntax.Trim().Split(new string[] { ";", ",", " ", "|" }, accessSyntax.Trim().Length > 0 ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None);
 			for (int i = 0; i < accessFlags.Length; i++)
 			{
 				string value;

@@ -3,6 +3,7 @@ namespace ET9300Utilities.ApplicationHandler
     using System;
     using System.Collections.ObjectModel;
     using System.IO;
+    using System.Linq;
 
     /// <summary>
     /// Presents a collection of ObjectDictionaries, which can easily browsed via module ID.
@@ -65,10 +66,9 @@ namespace ET9300Utilities.ApplicationHandler
 							continue;
 						}
 
-						// Contains goes by key (ModuleIdent), so a second table with the same
-						// module ID, or a second one with no ID, is a hard error rather than a
-						// silent skip.
-						if (!retVal.Contains(oInfoCollection))
+						// A second table with the same module ID, or a second one with no ID, is
+						// a hard error rather than a silent skip.
+						if (!retVal.Any(x => x.ModuleIdent == oInfoCollection.ModuleIdent))
 						{
 							retVal.Add(oInfoCollection);
 							hasOneOD = true;
@@ -100,6 +100,9 @@ namespace ET9300Utilities.ApplicationHandler
                     // ArgumentException for them.
                     foreach (ObjectInfoCollection oi_coll in EsiFileHandler.ParseFile(file, 0x01, true))
                     {
+                        // a device without a name is named after its file, as a table is
+                        if (!oi_coll.ModuleIdent.HasValue && string.IsNullOrEmpty(oi_coll.Name))
+                            oi_coll.Name = Path.GetFileNameWithoutExtension(file);
                         retVal.Add(oi_coll);
                     }
                 }

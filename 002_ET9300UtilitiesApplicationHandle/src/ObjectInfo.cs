@@ -2664,7 +2664,7 @@ namespace ET9300Utilities.ApplicationHandler
                     xwriter.WriteElementString("AlternativeName", name);
             }
 
-            if(TestFlags != TestFlags.None)
+            if(TestFlags != TestFlags.none)
             {
                 xwriter.WriteStartElement("TestFlags");
                 foreach (Enum value in Enum.GetValues(TestFlags.GetType()))

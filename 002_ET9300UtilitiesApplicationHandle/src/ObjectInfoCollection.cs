@@ -341,6 +341,10 @@ namespace ET9300Utilities.ApplicationHandler
                         if (dataTypeNames.Contains(dtName))
                             continue;
                         dataTypeNames.Add(dtName);
+                        // a kept dictionary holds sub index 0 only where the object defines it
+                        XmlNode si0 = dt.SelectSingleNode("SubItem[SubIdx='0']");
+                        if (enhanced && si0 != null && dtName == string.Format("DT{0:X}", oi.Index) && !oi.Entries.Contains(0))
+                            dt.RemoveChild(si0);
                         dataTypes.AppendChild(dt);
                     }
                 }
@@ -681,12 +685,22 @@ namespace ET9300Utilities.ApplicationHandler
                     obj.AddEntry(CreateEntry(obj, si, subName, subType, sub.SelectSingleNode("BitSize")?.InnerText, sub.SelectSingleNode("Flags")));
                 }
 
+                // an info without a matching name belongs to the next array element without a name
+                int lastSi = 0;
                 foreach (XmlNode info in node.SelectNodes("Info/SubItem"))
                 {
                     string subName = info.SelectSingleNode("Name")?.InnerText;
                     EntryInfo ei = obj.Entries.FirstOrDefault(x => x.Name == subName);
-                    if (ei != null)
-                        SetInfo(ei, info.SelectSingleNode("Info"));
+                    if (ei == null && subName != null && !subName.StartsWith("SubIndex "))
+                    {
+                        ei = obj.Entries.FirstOrDefault(x => x.Subindex > lastSi && !x.IsNameDefined);
+                        if (ei != null)
+                            ei.Name = subName;
+                    }
+                    if (ei == null)
+                        continue;
+                    lastSi = ei.Subindex;
+                    SetInfo(ei, info.SelectSingleNode("Info"));
                 }
             }
             else

@@ -19,7 +19,6 @@ namespace ET9300Utilities.ApplicationHandler
         /// DS-301
         /// </summary>
         Variable = 0x7,
-        Var = Variable,
 
         /// <summary>
         /// DS-301

@@ -21,7 +21,27 @@ namespace ET9300Utilities.ApplicationHandler
             {
                 throw new ProfileNotFoundException("No Profile/Object dictionary defined");
             }
-            return GetObjectDictionary(profileranges[0]);
+            ObjectInfoCollection retVal = GetObjectDictionary(profileranges[0]);
+
+            // the test flags and the unit of an entry have no table column: they are taken from the file
+            XmlDocument doc = new XmlDocument();
+            doc.Load(odFile);
+            foreach (XmlNode entry in doc.SelectNodes("(//Profile)[1]/Object/Entry"))
+            {
+                ushort index, si;
+                EntryInfo ei = null;
+                if (EsiFileHandler.TryGetUint16(entry.ParentNode.Attributes["Index"]?.Value, out index) && EsiFileHandler.TryGetUint16(entry.Attributes["Subindex"]?.Value, out si) && retVal.Contains(index))
+                    ei = retVal[index][si];
+                if (ei == null)
+                    continue;
+                foreach (XmlAttribute flag in entry.SelectNodes("TestFlags/@*"))
+                {
+                    if (EsiFileHandler.GetBool(flag.Value))
+                        ei.TestFlags |= (Tests.TestFlags)System.Enum.Parse(typeof(Tests.TestFlags), flag.Name);
+                }
+                ei.Unit = entry.SelectSingleNode("Unit")?.InnerText ?? ei.Unit;
+            }
+            return retVal;
         }
 
         /// <summary>

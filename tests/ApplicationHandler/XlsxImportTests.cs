@@ -34,7 +34,7 @@ namespace ET9300Utilities.Tests.ApplicationHandler
         [Fact]
         public void ImportsDeviceAndModuleDictionariesFromWorkbook()
         {
-            string file = WriteWorkbook(TestData.NewFolder(), "|2|UINT8|Level|rw|RX|0x05");
+            string file = WriteWorkbook(TestData.NewFolder(), "|2|UINT8|Level|rdPreOp, wrPreOp|RX|0x05");
 
             var app = new SlaveApplication(new ListLogger(), new[] { file });
 
@@ -54,7 +54,7 @@ namespace ET9300Utilities.Tests.ApplicationHandler
             ObjectInfo outputs = od[(ushort)0x7000];
             Assert.Equal(ObjectCode.Record, outputs.ObjCode);
             Assert.Equal(2, outputs.Entries.Count);
-            Assert.Equal(EntryFlags.rw | EntryFlags.mapRxPDO, outputs.Entries[2].Flags);
+            Assert.Equal(EntryFlags.rP | EntryFlags.wP | EntryFlags.mapRxPDO, outputs.Entries[2].Flags);
             Assert.Equal("Level", outputs.Entries[2].Name);
             Assert.Equal("05", outputs.Entries[2].DefaultData);
             Assert.Equal(1, outputs.Entries[1].Bitlength);
@@ -72,13 +72,19 @@ namespace ET9300Utilities.Tests.ApplicationHandler
         }
 
         [Fact]
-        public void UnknownDataTypeInRowIsReported()
+        public void UnknownDataTypeAndSecondDeviceSheetAreReported()
         {
-            string file = WriteWorkbook(TestData.NewFolder(), "|2|UINT99|Level|rw|RX|0x05");
+            string dir = TestData.NewFolder();
+            string file = WriteWorkbook(dir, "|2|UINT99|Level|rw|RX|0x05");
 
             var ex = Assert.ThrowsAny<Exception>(() => new SlaveApplication(new ListLogger(), new[] { file }));
 
             Assert.Contains("UINT99", ex.Message);
+
+            file = TestData.WriteXlsx(Path.Combine(dir, "Two.xlsx"), TestData.Sheet("A", "Device Profile|5001|A", Header, "0x6000|0|UINT8|In|ro|TX|"),
+                TestData.Sheet("B", "Device Profile|5001|B", Header, "0x6010|0|UINT8|In|ro|TX|"));
+            ex = Assert.ThrowsAny<Exception>(() => new SlaveApplication(new ListLogger(), new[] { file }));
+            Assert.Contains("without a module ID is already defined", ex.Message);
         }
     }
 }

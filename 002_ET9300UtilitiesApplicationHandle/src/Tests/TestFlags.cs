@@ -9,7 +9,6 @@ namespace ET9300Utilities.ApplicationHandler.Tests
     public enum TestFlags : ulong
     {
         none = 0x0,
-        None = none,
         rP_optional = 0x1,
         rS_optional = 0x2,
         rO_optional = 0x4,
