@@ -57,10 +57,9 @@ namespace ET9300Utilities.ET9300Project
 
             #region General Mandatory objects
             #region 0x1000.0, Device type
-            // The default is the swapped value as hex without padding, so leading zero digits are
-            // dropped. The identity entries under 0x1018 pad to eight digits instead.
+            // The default is the swapped value as eight hex digits, as for the identity entries under 0x1018.
             collection.Add(new ObjectInfo(0x1000, "Device type", "UINT32", EntryFlags.RO,
-                BaseDataTypeHandler.uintSwap(Convert.ToUInt32(SlaveSettings[SettingNames.DeviceProfile0x1000].FormattedValue)).ToString("X")));
+                BaseDataTypeHandler.uintSwap(Convert.ToUInt32(SlaveSettings[SettingNames.DeviceProfile0x1000].FormattedValue)).ToString("X8")));
             #endregion
 
             #region 0x1001.0, Error register
@@ -407,18 +406,18 @@ namespace ET9300Utilities.ET9300Project
                 // any other value is stored swapped, like the identity entries.
                 var numStr0 = Convert.ToUInt32(SlaveSettings[SettingNames.MinPdCycleTime].FormattedValue);
                 obj.AddEntry(new EntryInfo(obj, 5, "Minimum Cycle Time", "UINT32", EntryFlags.RO
-                                                                                , numStr0 <= 0 ? null : BaseDataTypeHandler.uintSwap(numStr0).ToString("X")));
+                                                                                , numStr0 <= 0 ? null : BaseDataTypeHandler.uintSwap(numStr0).ToString("X8")));
 
                 var numStr1 = Convert.ToUInt32(SlaveSettings[SettingNames.OutputCalcAndCopyTime].FormattedValue);
                 obj.AddEntry(new EntryInfo(obj, 6, "Calc and Copy Time", "UINT32", EntryFlags.RO
-                                                                                , numStr1 <= 0 ? null : BaseDataTypeHandler.uintSwap(numStr1).ToString("X")));
+                                                                                , numStr1 <= 0 ? null : BaseDataTypeHandler.uintSwap(numStr1).ToString("X8")));
 
                 obj.AddEntry(EntryInfo.CreatePadding(obj, 7, 32));
                 obj.AddEntry(new EntryInfo(obj, 8, "Get Cycle Time", "UINT16", EntryFlags.RW, null));
 
                 var numStr2 = Convert.ToUInt32(SlaveSettings[SettingNames.OutputDelayTime].FormattedValue);
                 obj.AddEntry(new EntryInfo(obj, 9, "Delay Time", "UINT32", EntryFlags.RO
-                                                                                , numStr2 <= 0 ? null : BaseDataTypeHandler.uintSwap(numStr2).ToString("X")));
+                                                                                , numStr2 <= 0 ? null : BaseDataTypeHandler.uintSwap(numStr2).ToString("X8")));
 
                 obj.AddEntry(new EntryInfo(obj, 10, "Sync0 Cycle Time", "UINT32", EntryFlags.RW, null));
 
@@ -504,18 +503,18 @@ namespace ET9300Utilities.ET9300Project
                 // report the same minimum.
                 var numStr3 = Convert.ToUInt32(SlaveSettings[SettingNames.MinPdCycleTime].FormattedValue);
                 obj.AddEntry(new EntryInfo(obj, 0x5, "Minimum Cycle Time", "UINT32", EntryFlags.RO
-                                                                                , numStr3 <= 0 ? null : BaseDataTypeHandler.uintSwap(numStr3).ToString("X")));
+                                                                                , numStr3 <= 0 ? null : BaseDataTypeHandler.uintSwap(numStr3).ToString("X8")));
 
                 var numStr4 = Convert.ToUInt32(SlaveSettings[SettingNames.InputCalcAndCopyTime].FormattedValue);
                 obj.AddEntry(new EntryInfo(obj, 0x6, "Calc and Copy Time", "UINT32", EntryFlags.RO
-                                                                                , numStr4 <= 0 ? null : BaseDataTypeHandler.uintSwap(numStr4).ToString("X")));
+                                                                                , numStr4 <= 0 ? null : BaseDataTypeHandler.uintSwap(numStr4).ToString("X8")));
 
                 obj.AddEntry(EntryInfo.CreatePadding(obj, 0x7, 32));
                 obj.AddEntry(new EntryInfo(obj, 0x8, "Get Cycle Time", "UINT16", EntryFlags.RW, null));
 
                 var numStr5 = Convert.ToUInt32(SlaveSettings[SettingNames.InputDelayTime].FormattedValue);
                 obj.AddEntry(new EntryInfo(obj, 0x9, "Delay Time", "UINT32", EntryFlags.RO
-                                                                                , numStr5 <= 0 ? null : BaseDataTypeHandler.uintSwap(numStr5).ToString("X")));
+                                                                                , numStr5 <= 0 ? null : BaseDataTypeHandler.uintSwap(numStr5).ToString("X8")));
 
                 obj.AddEntry(new EntryInfo(obj, 0xa, "Sync0 Cycle Time", "UINT32", EntryFlags.RW, null));
 
@@ -1701,15 +1700,13 @@ namespace ET9300Utilities.ET9300Project
             // additional objects are merged.
             if (!Convert.ToBoolean(SlaveSettings[SettingNames.MailboxSupported].FormattedValue))
             {
-                if (collection.Contains(0x1C12))
+                // A copy is moved; the object may be the application's own.
+                foreach (ushort index in new ushort[] { 0x1C12, 0x1C13 }.Where(x => collection.Contains(x)))
                 {
-                    // Only the Index property of the stored object is changed; the collection
-                    // then finds it under the new index.
-                    collection[(ushort)0x1C12].Index = 0x1C10;
-                }
-                if (collection.Contains(0x1C13))
-                {
-                    collection[(ushort)0x1C13].Index = 0x1C11;
+                    ObjectInfo assign = collection[index].Copy();
+                    assign.Index = (ushort)(index - 2);
+                    collection.Remove(index);
+                    collection.Add(assign);
                 }
             }
 

@@ -109,11 +109,10 @@ namespace ET9300Utilities.ET9300Project
                 testApplicationFlags.bReadOnly = readOnlyvalue;
                 SlaveSettings[SettingNames.SampleApplicationInterface].Flags = testApplicationFlags;
             }
-            // Application is dereferenced here without a null check, so this block expects an
-            // application to be loaded whenever the ApplicationFile setting exists.
+            // Without an application the setting is emptied.
             if (SlaveSettings.Contains(SettingNames.ApplicationFile))
             {
-                SlaveSettings[SettingNames.ApplicationFile].Value = string.Format("#include \"{0}.h\"", Application.ApplicationFileName);
+                SlaveSettings[SettingNames.ApplicationFile].Value = Application != null ? string.Format("#include \"{0}.h\"", Application.ApplicationFileName) : string.Empty;
 
                 SettingFlags testApplicationFlags = SlaveSettings[SettingNames.ApplicationFile].Flags;
                 testApplicationFlags.bReadOnly = readOnlyvalue;

@@ -124,6 +124,7 @@ namespace ET9300Utilities.ET9300Project
             get { return _Application; }
             set
             {
+                bool hadApplication = _Application != null;
                 // remove old application files
                 if (_Application != null)
                 {
@@ -142,6 +143,10 @@ namespace ET9300Utilities.ET9300Project
                 if (_Application != null)
                 {
                     ReloadApplicationFiles(false);
+                }
+                // an application, or the removal of one from a project with settings, updates the related settings
+                if (_Application != null || (hadApplication && SlaveSettings.Count > 0))
+                {
                     UpdateApplicationRelatedProjectSettings();
                 }
             }

@@ -46,8 +46,7 @@ namespace ET9300Utilities.ApplicationHandler
         /// Index of the object
         /// </summary>
         [TypeConverter(typeof(ObjIndexTypeConverter))]
-        public ushort Index { get { return _Index; } set { ParentDictionary?.ChangeIndex(this, value); _Index = value; } }
-        private ushort _Index;
+        public ushort Index { get; set; }
         /// <summary>
         /// Name of the object
         /// </summary>

@@ -254,15 +254,6 @@ namespace ET9300Utilities.ApplicationHandler
         }
 
         /// <summary>
-        /// The index of a contained object changes: it is found under the new index
-        /// </summary>
-        internal void ChangeIndex(ObjectInfo item, ushort index)
-        {
-            if (Contains(item.Index) && ReferenceEquals(this[item.Index], item))
-                ChangeItemKey(item, index);
-        }
-
-        /// <summary>
         /// Create a copy of the dictionary and its objects
         /// </summary>
         public ObjectInfoCollection Copy()

@@ -78,9 +78,11 @@ namespace ET9300Utilities.ApplicationHandler
             lines.Add("{NULL,NULL, 0xFFFF, {0, 0}, NULL, NULL, NULL, NULL, 0x0000}};");
             lines.Add("#endif //#ifdef _OBJD_");
             lines.Add(string.Empty);
-            lines.Add("#define _[APPL_NAME]_OBJECTS_H_");
+            // a module's header has its own guard, so that its types are declared beside the device's
+            string guard = od.ModuleIdent.HasValue ? "_[APPL_NAME]_" + od.SourceCodePrefix + "_OBJECTS_H_" : "_[APPL_NAME]_OBJECTS_H_";
+            lines.Add("#define " + guard);
             string upperName = UpperCaseName(appName);
-            return lines.SelectMany(x => x.Replace("[APPL_NAME]", upperName).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None)).ToArray();
+            return lines.SelectMany(x => x.Replace("_[APPL_NAME]_OBJECTS_H_", guard).Replace("[APPL_NAME]", upperName).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None)).ToArray();
         }
 
         private static string FillTemplate(string template, string appName)

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Xml;
 using ET9300Utilities.ApplicationHandler;
 using ET9300Utilities.ET9300Project;
+using ET9300Utilities.ET9300Project.GenericSettingOption;
 using Xunit;
 
 namespace ET9300Utilities.Tests.ProjectTests
@@ -25,7 +26,8 @@ namespace ET9300Utilities.Tests.ProjectTests
         [Fact]
         public void ImportedApplicationAddsFilesSettingsAndObjects()
         {
-            SlaveProject project = CreateProjectWithApplication(TestData.NewFolder());
+            string dir = TestData.NewFolder();
+            SlaveProject project = CreateProjectWithApplication(dir);
 
             Assert.Equal(new[] { "MyApp.c", "MyApp.h", "MyAppObjects.h" }, project.SlaveFiles.Cast<SlaveFile>().Select(x => x.Name).Where(x => x.StartsWith("MyApp")).ToArray());
             Assert.Equal("#include \"MyApp.h\"", project.SlaveSettings["APPLICATION_FILE"].Value);
@@ -37,11 +39,52 @@ namespace ET9300Utilities.Tests.ProjectTests
             Assert.Equal("09000000", od[(ushort)0x1018].Entries[1].DefaultData);
             Assert.True(od.Contains((ushort)0x7000));
 
-            // without a mailbox the SM assignment objects move to 0x1C10/0x1C11
+            // leading zeros of swapped values stay (4 ms cycle time, profile 0x100)
+            project.SlaveSettings["MIN_PD_CYCLE_TIME"].Value = "0x3D0900";
+            project.SlaveSettings["DEVICE_PROFILE_TYPE"].Value = "0x00000100";
+            od = project.GetObjectDictionary();
+            Assert.Equal("00093D00", od[(ushort)0x1C32].Entries[5].DefaultData);
+            Assert.Equal("00010000", od[(ushort)0x1000].Entries[0].DefaultData);
+
+            // without a mailbox the SM assignment objects move to 0x1C10/0x1C11, the application keeps its own
             project.SlaveSettings["MAILBOX_SUPPORTED"].Value = "0";
+            project.GetObjectDictionary();
             od = project.GetObjectDictionary();
             Assert.Equal("SyncManager 2 assignment", od[(ushort)0x1C10].Name);
             Assert.False(od.Contains((ushort)0x1C12));
+            string esp = Path.Combine(dir, "NoMailbox.esp");
+            project.Save(esp);
+            Assert.True(new SlaveProject(esp).Application.ObjectDictionary.Contains((ushort)0x1C12));
+            project.SlaveSettings["MAILBOX_SUPPORTED"].Value = "1";
+            Assert.Equal(2, project.GetObjectDictionary()[(ushort)0x1C12].Entries.Count);
+
+            // removing the application resets its settings
+            project.Application = null;
+            Assert.Equal("", project.SlaveSettings["APPLICATION_FILE"].Value);
+            Assert.Equal(Tristate.False, project.SlaveSettings["TEST_APPLICATION"].Flags.bReadOnly);
+        }
+
+        [Fact]
+        public void ModularApplicationSourcesDeclareTheModuleTypes()
+        {
+            string dir = TestData.NewFolder();
+            ProjectData.WriteConfiguration(dir, MainC);
+            var project = new SlaveProject(dir);
+            string esi = Path.Combine(dir, "Pump.xml");
+            File.WriteAllText(esi, "<EtherCATInfo><Descriptions><Devices><Device><Type ProductCode=\"#x1\" RevisionNo=\"#x1\">Pump</Type><Name>Pump</Name><Profile><ProfileNo>5001</ProfileNo><Dictionary><Objects>" +
+                "<Object><Index>#x6000</Index><Name>In</Name><Type>UINT</Type><BitSize>16</BitSize><Flags><Access>ro</Access><PdoMapping>T</PdoMapping></Flags></Object></Objects></Dictionary></Profile>" +
+                "<Slots><Slot><Name>Slot</Name><ModuleIdent>#x42</ModuleIdent></Slot></Slots></Device></Devices><Modules><Module><Type ModuleIdent=\"#x42\">M</Type><Name>Mod42</Name><Profile><Dictionary><Objects>" +
+                "<Object><Index>#x7000</Index><Name>Out</Name><Type>UINT</Type><BitSize>16</BitSize><Flags><Access>rw</Access><PdoMapping>R</PdoMapping></Flags></Object></Objects></Dictionary></Profile></Module></Modules></Descriptions></EtherCATInfo>");
+            project.Application = project.ParseApplicationFile(esi);
+            string src = Path.Combine(dir, "src");
+            project.CreateNewSourceFiles(src);
+
+            // the module header has its own guard and is included where PROTO is defined
+            string module = File.ReadAllText(Path.Combine(src, "Mod42Objects.h"));
+            Assert.Contains("#ifndef _PUMP_M42_OBJECTS_H_", module);
+            Assert.DoesNotContain("_PUMP_OBJECTS_H_", module);
+            string c = File.ReadAllText(Path.Combine(src, "Pump.c"));
+            Assert.Matches("#define PROTO\\s+#include \"Mod42Objects.h\"\\s+#undef PROTO", c);
         }
 
         [Fact]

@@ -9,7 +9,10 @@
 /* the object variables of the dictionaries are defined in this file */
 #define _[APPL_NAME]_ 1
 #include "[APPL_FILE].h"
+/* the header above has undefined PROTO: the module dictionaries define their variables here too */
+#define PROTO
 [OD_INCLUDES]
+#undef PROTO
 #undef _[APPL_NAME]_
 #define _[APPL_NAME]_ 0
 
