@@ -722,9 +722,9 @@ namespace ET9300Utilities.ET9300Project
         /// </summary>
         private SrcCodeType ComputeCompilerCommand(string NormLine, SlaveSettingCollection ConfigDefines)
         {
-            // Stripping "#if" also removes it from inside "#ifdef", leaving "def" attached to the
-            // define name.
-            NormLine = NormLine.Replace("#ifndef", "").Replace("#if", "").Replace("#elif", "");
+            // Stripping "#if" also removes it from inside "#ifdef" and "#ifndef", leaving "def" or
+            // "ndef" attached to the define name: such a line is unknown and left to the compiler.
+            NormLine = NormLine.Replace("#if", "").Replace("#elif", "");
             try
             {
                 var exprVal = EvaluateExpression(null, NormLine, ConfigDefines);

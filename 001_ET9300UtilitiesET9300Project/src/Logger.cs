@@ -58,6 +58,14 @@ namespace ET9300Utilities.ET9300Project
             AppendToLogger(SscModule.Codegenerator, LogLevel.Info, format, args);
         }
 
+        /// <summary>
+        /// Writes the message with the exception's reason as an error.
+        /// </summary>
+        public void AppendToLogger(string text, Exception ex)
+        {
+            AppendToLogger(SscModule.Codegenerator, LogLevel.Error, "{0}: {1}", text, ex?.Message);
+        }
+
         public void AppendToLogger(LogLevel level, string format, params object[] args)
         {
             AppendToLogger(SscModule.Codegenerator, level, format, args);

@@ -199,8 +199,8 @@ namespace ET9300Utilities.ET9300Project
                         //new line info available = "saveguard"
                         startindex = Convert.ToInt32(lineref.Match(patchcommands[j]).Groups["startindex"].Value);
                         Convert.ToInt32(lineref.Match(patchcommands[j]).Groups["length"].Value);
-                        // Compared against the original length, not the already edited list.
-                        if (startindex > srccontent.Length)
+                        // Compared against the content as patched so far.
+                        if (startindex > newcontent.Count)
                         {
                             throw new Exception(string.Format("Referenced line {0} does not exist in source file.", startindex));
                         }

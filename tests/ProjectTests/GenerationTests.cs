@@ -10,7 +10,7 @@ namespace ET9300Utilities.Tests.ProjectTests
 {
     public class GenerationTests
     {
-        private const string MainC = "<File Name=\"main.c\" Type=\"source\">\n#if FOE_SUPPORTED\nint foe = 1;\n#else\nint foe = 0;\n#endif\n/*CODE_INSERT_START (DEVICE_NAME)*/\nold\n/*CODE_INSERT_END*/\n</File>";
+        private const string MainC = "<File Name=\"main.c\" Type=\"source\">\n#if FOE_SUPPORTED\nint foe = 1;\n#else\nint foe = 0;\n#endif\n#ifndef FOE_SUPPORTED\nint nofoe;\n#endif\n/*CODE_INSERT_START (DEVICE_NAME)*/\nold\n/*CODE_INSERT_END*/\n</File>";
 
         private static SlaveProject CreateProjectWithApplication(string dir)
         {
@@ -99,10 +99,14 @@ namespace ET9300Utilities.Tests.ProjectTests
             string main = File.ReadAllText(Path.Combine(src, "main.c"));
             Assert.Contains("int foe = 1;", main);
             Assert.DoesNotContain("foe = 0", main);
+            Assert.Contains("#ifndef FOE_SUPPORTED\nint nofoe;\n#endif", main.Replace("\r\n", "\n"));
             Assert.Contains("MyApp", main);
             string ecatDef = File.ReadAllText(Path.Combine(src, "ecat_def.h"));
             Assert.Contains("#define SSC_VERSION_MINOR 13", ecatDef);
             Assert.Contains("#define VENDOR_ID                                 0x00000009", ecatDef);
+            // an area without settings leaves its marker in a comment
+            Assert.DoesNotMatch(@"(?m)^\[\w+\]\s*$", ecatDef);
+            Assert.Contains("/* [COMPILER] */", ecatDef);
             Assert.Contains("0x80, 0x03, 0x00, 0x6E", File.ReadAllText(Path.Combine(src, "eeprom.h")));
             Assert.True(File.Exists(Path.Combine(src, "MyAppObjects.h")));
 

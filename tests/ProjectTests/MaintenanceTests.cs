@@ -16,7 +16,8 @@ namespace ET9300Utilities.Tests.ProjectTests
         public void AppliesThePatchAndEvaluatesConflicts()
         {
             string dir = TestData.NewFolder();
-            string patch = "<File Name=\"fix.patch\" Type=\"patch\">--- main.c\n+++ main.c\n@@ -9,1 +9,2 @@\n int main(void){return 0;}\n+/*patched*/</File>";
+            // the second hunk starts beyond the original length, after the lines the first one adds
+            string patch = "<File Name=\"fix.patch\" Type=\"patch\">--- main.c\n+++ main.c\n@@ -8,2 +8,4 @@\n */\n+/*a*/\n+/*b*/\n int main(void){return 0;}\n@@ -9,1 +11,2 @@\n int main(void){return 0;}\n+/*patched*/</File>";
             string conflicts = "<SettingConflicts><SettingConflict Define=\"FOE_SUPPORTED\" LinkedExpression=\"&amp;&amp; !MAILBOX_SUPPORTED\" Type=\"error\">FoE needs a mailbox</SettingConflict></SettingConflicts>";
             ProjectData.WriteConfiguration(dir, MainC + patch, conflicts);
             var project = new SlaveProject(dir);
@@ -26,6 +27,18 @@ namespace ET9300Utilities.Tests.ProjectTests
             string[] main = File.ReadAllLines(Path.Combine(src, "main.c"));
             Assert.Equal("/*patched*/", main.Last(x => x.Length > 0));
             Assert.Contains("\\version 5.13.1", main);
+            Assert.Equal(new[] { "/*a*/", "/*b*/" }, main.Skip(8).Take(2).ToArray());
+
+            // a failed patch logs the reason
+            string badDir = TestData.NewFolder();
+            ProjectData.WriteConfiguration(badDir, MainC + patch.Replace(" */", " wrong"));
+            var listener = new StringWriter();
+            var trace = new System.Diagnostics.TextWriterTraceListener(listener);
+            System.Diagnostics.Trace.Listeners.Add(trace);
+            try { new SlaveProject(badDir).CreateNewSourceFiles(Path.Combine(badDir, "src")); } catch (Exception) { }
+            System.Diagnostics.Trace.Listeners.Remove(trace);
+            trace.Flush();
+            Assert.Contains("Failed to patch file \"main.c\": The expected equal line '*/'", listener.ToString());
 
             SettingsConflict conflict = project.Conflicts.Single();
             Assert.False(conflict.Active);
