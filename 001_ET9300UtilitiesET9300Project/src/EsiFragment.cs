@@ -245,11 +245,10 @@ namespace ET9300Utilities.ET9300Project
                     // target node and the element itself is not inserted.
                     if (xImportNode.Name == "AttributeNode")
                     {
-                        for (int i = 0; i < xImportNode.Attributes.Count; i++)
+                        while (xImportNode.Attributes.Count > 0)
                         {
-                            // Appending an attribute moves it out of the carrier's collection, so
-                            // this loop walks a shrinking collection.
-                            xxml_node.Attributes.Append(xImportNode.Attributes[i]);
+                            // Appending an attribute moves it out of the carrier's collection.
+                            xxml_node.Attributes.Append(xImportNode.Attributes[0]);
                         }
                         continue;
                     }

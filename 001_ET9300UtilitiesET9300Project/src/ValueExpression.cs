@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace ET9300Utilities.ET9300Project
@@ -6,10 +7,9 @@ namespace ET9300Utilities.ET9300Project
   internal static class ValueExpression
   {
     /// <summary>
-    /// Greedy ".*" captures up to the last closing bracket, so text with several placeholders
-    /// yields one name spanning them.
+    /// Lazy ".*?" captures up to the next closing bracket, so each placeholder yields its own name.
     /// </summary>
-    private static Regex Key_Ex = new Regex(@"\[Key:(?<setting>.*)\]");
+    private static Regex Key_Ex = new Regex(@"\[Key:(?<setting>.*?)\]");
     private static Regex GetStrLen_Ex = new Regex(@"\[GetStrLen:(?<string>.*)\]");
     
     /// <summary>
@@ -40,14 +40,12 @@ namespace ET9300Utilities.ET9300Project
         Match m; 
         if (Key_Ex.IsMatch(inputvalue))
         {
-          m = Key_Ex.Match(inputvalue);
           // An unknown setting name makes the whole result null, not the original text.
-          if (defines.Contains(m.Groups["setting"].Value))
+          if (Key_Ex.Matches(inputvalue).Cast<Match>().All(x => defines.Contains(x.Groups["setting"].Value)))
           {
-            string replacedString = defines[m.Groups["setting"].Value].Value;
-            // Replaces every [Key:...] occurrence with the one looked-up value; text around the
+            // Replaces every [Key:...] occurrence with its own setting's value; text around the
             // placeholder is kept.
-            value = Key_Ex.Replace(value, replacedString);
+            value = Key_Ex.Replace(value, x => defines[x.Groups["setting"].Value].Value);
           }
           else
           {

@@ -120,6 +120,37 @@ namespace ET9300Utilities.Tests.ProjectTests
         }
 
         [Fact]
+        public void EsiFragmentsAndModulesReachTheDeviceDescription()
+        {
+            string dir = TestData.NewFolder();
+            const string device = "/EtherCATInfo/Descriptions/Devices/Device";
+            ProjectData.WriteConfiguration(dir, MainC, "<ESI Path=\"" + device + "\" Userspecific=\"true\"><Value><AttributeNode GeeHw=\"[Key:DEVICE_HW_VERSION]-[Key:DEVICE_SW_VERSION]\" GeeSecond=\"second\" GeeThird=\"third\"/></Value></ESI>" +
+                "<ESI Path=\"" + device + "/Info\" Userspecific=\"true\"><Value><Electrical><EBusCurrent>120</EBusCurrent></Electrical></Value></ESI>" +
+                "<ESI Path=\"/EtherCATInfo/Vendor\" Userspecific=\"true\"><Value><URL>http://vendor.example</URL></Value></ESI>" +
+                "<ESI Path=\"" + device + "/Mailbox/CoE\" Userspecific=\"true\"><Value><AttributeNode GeeFlag=\"1\"/></Value></ESI>",
+                new[] { "DEVICE_HW_VERSION", "string(8)", "2.1", "SLAVE_INFORMATION" }, new[] { "DEVICE_SW_VERSION", "string(8)", "3.4", "SLAVE_INFORMATION" });
+            string esi = Path.Combine(dir, "dev.xml");
+            new SlaveProject(dir).CreateDeviceDescription(esi);
+
+            var doc = new XmlDocument();
+            doc.Load(esi);
+            XmlNode dev = doc.SelectSingleNode(device);
+            Assert.Equal(new[] { "2.1-3.4", "second", "third" }, new[] { "GeeHw", "GeeSecond", "GeeThird" }.Select(x => dev.Attributes[x]?.Value).ToArray());
+            Assert.Equal("120", dev.SelectSingleNode("Info/Electrical/EBusCurrent")?.InnerText);
+            Assert.Equal("http://vendor.example", doc.SelectSingleNode("/EtherCATInfo/Vendor/URL")?.InnerText);
+            Assert.Equal("1", dev.SelectSingleNode("Mailbox/CoE/@GeeFlag")?.Value);
+
+            // an application with a module adds the Modules the ESI lacks
+            string app = Path.Combine(dir, "Pump.xml");
+            File.WriteAllText(app, "<EtherCATInfo><Descriptions><Devices><Device><Type ProductCode=\"#x1\" RevisionNo=\"#x1\">Pump</Type><Name>Pump</Name><Profile><Dictionary/></Profile>" +
+                "<Slots><Slot><Name>Slot</Name><ModuleIdent>#x42</ModuleIdent></Slot></Slots></Device></Devices><Modules><Module><Type ModuleIdent=\"#x42\">M</Type><Name>Mod42</Name><Profile><Dictionary><Objects>" +
+                "<Object><Index>#x7000</Index><Name>Out</Name><Type>UINT</Type><BitSize>16</BitSize><Flags><Access>rw</Access><PdoMapping>R</PdoMapping></Flags></Object></Objects></Dictionary></Profile></Module></Modules></Descriptions></EtherCATInfo>");
+            EsiGenerator.UpdateEsiFile(esi, 1, new ET9300Utilities.ApplicationHandler.SlaveApplication(new ListLogger(), app));
+            doc.Load(esi);
+            Assert.Equal("#x00000042", doc.SelectSingleNode("/EtherCATInfo/Descriptions/Modules/Module/Type/@ModuleIdent")?.Value);
+        }
+
+        [Fact]
         public void UpdateInfoAndOptionsAreSavedAndRead()
         {
             string dir = TestData.NewFolder();

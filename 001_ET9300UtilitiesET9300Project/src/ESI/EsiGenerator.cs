@@ -1211,7 +1211,7 @@ namespace ET9300Utilities.ET9300Project.ESI
 
                 // get the module node list
                 modulenodes = doc.SelectNodes("/EtherCATInfo/Descriptions/Modules/Module");
-                if (modulenodes == null)
+                if (modulenodes.Count == 0)
                 {
                     if (doc.SelectSingleNode("/EtherCATInfo/Descriptions/Modules") == null)
                     {

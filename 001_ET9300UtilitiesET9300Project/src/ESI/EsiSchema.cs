@@ -36,6 +36,9 @@ namespace ET9300Utilities.ET9300Project.ESI
 
         [XmlIgnore()]
         public ImageChoice ItemElementName { get; set; }
+
+        [XmlAnyElement()]
+        public XmlElement[] Any { get; set; }
     }
 
     /// <summary>
@@ -180,6 +183,9 @@ namespace ET9300Utilities.ET9300Project.ESI
         public bool IdentificationReg134Specified { get; set; }
 
         public VendorSpecificType VendorSpecific { get; set; }
+
+        [XmlAnyElement()]
+        public XmlElement[] Any { get; set; }
     }
 
     [Serializable()]
@@ -461,6 +467,9 @@ namespace ET9300Utilities.ET9300Project.ESI
 
         [XmlIgnore()]
         public bool DiagHistorySpecified { get; set; }
+
+        [XmlAnyAttribute()]
+        public XmlAttribute[] AnyAttr { get; set; }
     }
 
     [Serializable()]
