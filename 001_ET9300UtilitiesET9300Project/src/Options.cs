@@ -242,11 +242,8 @@ namespace ET9300Utilities.ET9300Project
             {
                 if (_DependentSettingChangeBehaviour != value)
                 {
-                    // Unlike the other setters, the event is raised before the field is assigned,
-                    // so a handler that reads this property during the event still sees the old
-                    // value.
-                    OnOptionchanged("DependentSettingChangeBehaviour");
                     _DependentSettingChangeBehaviour = value;
+                    OnOptionchanged("DependentSettingChangeBehaviour");
                 }
             }
         }
@@ -592,8 +589,8 @@ namespace ET9300Utilities.ET9300Project
             //initialize default paths
             string programfilepath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
             // Tool paths are probed only under the 64/32-bit Program Files folder that matches the
-            // running process; a tool installed elsewhere leaves its path empty.
-            DirectoryInfo dirinfo = new DirectoryInfo(programfilepath);       
+            // running process; a tool installed elsewhere, or no such folder, leaves its path empty.
+            DirectoryInfo dirinfo = string.IsNullOrEmpty(programfilepath) ? null : new DirectoryInfo(programfilepath);       
 
             //check doxygen path
             if (String.IsNullOrEmpty(_DoxygenPath))
@@ -605,7 +602,7 @@ namespace ET9300Utilities.ET9300Project
                 }
             }
             //search for graphviz program
-            if (String.IsNullOrEmpty(this.GraphVizPath))
+            if (String.IsNullOrEmpty(this.GraphVizPath) && dirinfo != null && dirinfo.Exists)
             {
                 // When several Graphviz* folders exist, the first one returned by the file system
                 // is taken, which is not guaranteed to be the newest.

@@ -1081,7 +1081,8 @@ namespace ET9300Utilities.ET9300Project
                             {
                                 if (_HistoryLog != null)
                                 {
-                                    if (_HistoryLog.Count > 0)
+                                    // an entry stored or still pending ends the log here
+                                    if (_HistoryLog.Count > 0 || FileLog != null)
                                     {
                                         break;
                                     }

@@ -294,9 +294,8 @@ namespace ET9300Utilities.ET9300Project
                                 }
                                 if (!String.IsNullOrEmpty(SettingsMigration[i].InfoText))
                                 {
-                                    // Unlike the project overload, no leading newline is added, so
-                                    // consecutive steps' texts run on directly one after another.
-                                    sInfoText += (SettingsMigration[i].From + " -> " + SettingsMigration[i].To + Environment.NewLine + SettingsMigration[i].InfoText);
+                                    // As in the project overload, each step starts on a new line.
+                                    sInfoText += (Environment.NewLine + SettingsMigration[i].From + " -> " + SettingsMigration[i].To + Environment.NewLine + SettingsMigration[i].InfoText);
                                 }
 
                                 if (currentMigration.SettingsNode != null)

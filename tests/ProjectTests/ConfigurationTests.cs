@@ -42,6 +42,35 @@ namespace ET9300Utilities.Tests.ProjectTests
         }
 
         [Fact]
+        public void AppliesAHeaderConfigurationAndMigratesAnOlderOne()
+        {
+            string dir = TestData.NewFolder();
+            string projectFile = ProjectData.WriteConfiguration(dir, MainC, "<Migrations><Migration From=\"5.11\" To=\"5.12\"><InterfaceChanges HwInterface=\"true\" ApplInterface=\"false\"/>first</Migration>" +
+                "<Migration From=\"5.12\" To=\"5.13\"><InterfaceChanges HwInterface=\"false\" ApplInterface=\"false\"/>second</Migration></Migrations>");
+            File.WriteAllText(projectFile, File.ReadAllText(projectFile).Replace("MinSSCVersion=\"5.13\"", "MinSSCVersion=\"5.11\""));
+            var project = new SlaveProject(dir);
+            string header = Path.Combine(dir, "ecat_def.h");
+            File.WriteAllLines(header, new[] { "/*", "------  SSC version : 5.13", "*/", "#define VENDOR_ID 0x00000042", "#define DEVICE_NAME \"HeaderDevice\"" });
+
+            ConfigurationType cfg = SscToolConfiguration.Load(header).Configurations.Single();
+            Assert.True(project.ApplyConfiguration(cfg, false, false));
+            Assert.Equal("HeaderDevice", project.SlaveSettings["DEVICE_NAME"].Value);
+
+            // a 5.11 configuration runs both migration steps, each text on its own line
+            string file = Path.Combine(dir, "Old.xml");
+            File.WriteAllText(file, "<SscToolConfiguration SSCVersion=\"5.11\" VendorID=\"0x9\" VendorName=\"Test Vendor\"><Configurations><Configuration Name=\"Old\" Version=\"1.0\">" +
+                "<Setting CodeDefine=\"DEVICE_NAME\" Value=\"OldDevice\"/></Configuration></Configurations></SscToolConfiguration>");
+            var log = new StringWriter();
+            var trace = new System.Diagnostics.TextWriterTraceListener(log);
+            System.Diagnostics.Trace.Listeners.Add(trace);
+            bool applied = project.ApplyConfiguration(SscToolConfiguration.Load(file).Configurations.Single(), false, false);
+            System.Diagnostics.Trace.Listeners.Remove(trace);
+            trace.Flush();
+            Assert.True(applied);
+            Assert.Contains("5.11 -> 5.12" + System.Environment.NewLine + "first" + System.Environment.NewLine + "5.12 -> 5.13", log.ToString());
+        }
+
+        [Fact]
         public void ExportsAProjectAsConfiguration()
         {
             string dir = TestData.NewFolder();

@@ -71,8 +71,10 @@ namespace ET9300Utilities.Tests.ProjectTests
         public void ReadsTheChangeLogOfAFile()
         {
             string dir = TestData.NewFolder();
-            ProjectData.WriteConfiguration(dir, MainC);
-            SlaveFile file = new SlaveProject(dir).SlaveFiles["main.c"];
+            ProjectData.WriteConfiguration(dir, MainC + "<File Name=\"one.c\" Type=\"source\">/**\n\\version 5.13\nV5.12 ONE: only change\n*/\nint one;</File>");
+            var project = new SlaveProject(dir);
+            Assert.Equal("only change", project.SlaveFiles["one.c"].HistoryLog.Single().Description.Trim());
+            SlaveFile file = project.SlaveFiles["main.c"];
 
             Assert.Equal("5.13", file.Version);
             Assert.Equal("Main Main program", file.Summary);
@@ -163,7 +165,12 @@ namespace ET9300Utilities.Tests.ProjectTests
             Assert.NotEqual(info.PatchHash, new UpdateInfo() { Patch = "--- b.c" }.PatchHash);
 
             string optionFile = Path.Combine(dir, "Options.xml");
-            var options = new Options(optionFile) { AddDeleteComment = true, DependentSettingChangeBehaviour = DependentSettingChange.ApplyReadOnly };
+            Assert.Equal(".xlsx", Options.TryLoadOptions().ApplicationFileFormat);
+            var options = new Options(optionFile) { AddDeleteComment = true };
+            DependentSettingChange seen = DependentSettingChange.ApplyAll;
+            options.OptionChanged += x => seen = options.DependentSettingChangeBehaviour;
+            options.DependentSettingChangeBehaviour = DependentSettingChange.ApplyReadOnly;
+            Assert.Equal(DependentSettingChange.ApplyReadOnly, seen);
             options.WriteOptionFile();
             var read = new Options(optionFile);
             Assert.True(read.AddDeleteComment);

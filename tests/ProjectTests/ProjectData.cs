@@ -43,6 +43,7 @@ namespace ET9300Utilities.Tests.ProjectTests
             new[] { "SAMPLE_APPLICATION", "bool", "0", "APPLICATION" },
             new[] { "SAMPLE_APPLICATION_INTERFACE", "bool", "0", "APPLICATION" },
             new[] { "APPLICATION_FILE", "string(64)", "", "APPLICATION" },
+            new[] { "HW_ACCESS_FILE", "string(64)", "", "HARDWARE" },
             new[] { "MAX_PD_OUTPUT_SIZE", "uint16", "0x0004", "PROCESS_DATA" },
             new[] { "MAX_PD_INPUT_SIZE", "uint16", "0x0004", "PROCESS_DATA" },
             new[] { "DEF_PD_WRITE_ADDRESS", "uint16", "0x1100", "PROCESS_DATA" },

@@ -260,8 +260,8 @@ namespace ET9300Utilities.ET9300Project.Configuration
                     }
                     break;
 
-                // Header files yield one configuration with no SSCVersion or vendor on the parent;
-                // vendor data comes only from #define lines in the header.
+                // Header files yield one configuration named after the file, its SSC version is
+                // the header's; vendor data comes only from #define lines in the header.
                 case ".h":
                     try
                     {
@@ -269,6 +269,9 @@ namespace ET9300Utilities.ET9300Project.Configuration
                         retVal.ConfigurationFile = file;
                         retVal.Configurations = new List<ConfigurationType>();
                         ConfigurationType config = new ConfigurationType(file);
+                        retVal.SSCVersion = config.SSCVersion = config.Version;
+                        config.ConfigurationFile = file;
+                        config.Name = System.IO.Path.GetFileNameWithoutExtension(file);
                         retVal.Configurations.Add(config);
                     }
                     catch (Exception err)
