@@ -1163,6 +1163,8 @@ namespace ET9300Utilities.ET9300Project
         public static SlaveSetting[] ParseESI(XmlDocument xESI)
         {
             List<SlaveSetting> lsettings = new List<SlaveSetting>();
+            // An ESI number (decimal or "#x" hex) becomes the "0x" hex text of its value, as the settings read it.
+            Func<string, string> number = x => string.Format("0x{0:X}", ESI.EsiGenerator.GetUint32(x));
             // A null document gives an empty array.
             if ((xESI == null) || (xESI.ChildNodes == null)) { return lsettings.ToArray(); }
 
@@ -1215,12 +1217,12 @@ namespace ET9300Utilities.ET9300Project
             xNode = xESI.SelectSingleNode("/EtherCATInfo/Descriptions/Devices/Device/Info/StateMachine/Timeout/PreopTimeout");
             if (xNode != null)
             {
-                lsettings.Add(new SlaveSetting(SettingNames.PreopTimeout, xNode.InnerText));
+                lsettings.Add(new SlaveSetting(SettingNames.PreopTimeout, number(xNode.InnerText)));
             }
             xNode = xESI.SelectSingleNode("/EtherCATInfo/Descriptions/Devices/Device/Info/StateMachine/Timeout/SafeopOpTimeout");
             if (xNode != null)
             {
-                lsettings.Add(new SlaveSetting(SettingNames.SafeopOpTimeout, xNode.InnerText));
+                lsettings.Add(new SlaveSetting(SettingNames.SafeopOpTimeout, number(xNode.InnerText)));
             }
             xNode = xESI.SelectSingleNode("/EtherCATInfo/Descriptions/Devices/Device/Info/IdentificationReg134");
             if (xNode != null)
@@ -1250,8 +1252,7 @@ namespace ET9300Utilities.ET9300Project
                 }
             }
             // Sm entries are matched on exact inner text and all devices' Sm elements are visited,
-            // so repeated kinds add repeated settings. Attribute values are copied unchanged, "#x"
-            // included.
+            // so repeated kinds add repeated settings. Attribute values become "0x" hex numbers.
             XmlNodeList xSm = xESI.SelectNodes("/EtherCATInfo/Descriptions/Devices/Device/Sm");
             if (xSm != null)
             {
@@ -1263,43 +1264,43 @@ namespace ET9300Utilities.ET9300Project
                             xNode = xSM.Attributes["DefaultSize"];
                             if (xNode != null)
                             {
-                                lsettings.Add(new SlaveSetting(SettingNames.DefMbxSize, xNode.Value));
+                                lsettings.Add(new SlaveSetting(SettingNames.DefMbxSize, number(xNode.Value)));
                             }
                             xNode = xSM.Attributes["StartAddress"];
                             if (xNode != null)
                             {
-                                lsettings.Add(new SlaveSetting(SettingNames.DefMbxWriteAddress, xNode.Value));
+                                lsettings.Add(new SlaveSetting(SettingNames.DefMbxWriteAddress, number(xNode.Value)));
                             }
                             xNode = xSM.Attributes["MaxSize"];
                             if (xNode != null)
                             {
-                                lsettings.Add(new SlaveSetting(SettingNames.MaxMbxSize, xNode.Value));
+                                lsettings.Add(new SlaveSetting(SettingNames.MaxMbxSize, number(xNode.Value)));
                             }
                             xNode = xSM.Attributes["MinSize"];
                             if (xNode != null)
                             {
-                                lsettings.Add(new SlaveSetting(SettingNames.MinMbxSize, xNode.Value));
+                                lsettings.Add(new SlaveSetting(SettingNames.MinMbxSize, number(xNode.Value)));
                             }
                             break;
                         case "MBoxIn":
                             xNode = xSM.Attributes["StartAddress"];
                             if (xNode != null)
                             {
-                                lsettings.Add(new SlaveSetting(SettingNames.DefMbxReadAddress, xNode.Value));
+                                lsettings.Add(new SlaveSetting(SettingNames.DefMbxReadAddress, number(xNode.Value)));
                             }
                             break;
                         case "Outputs":
                             xNode = xSM.Attributes["StartAddress"];
                             if (xNode != null)
                             {
-                                lsettings.Add(new SlaveSetting(SettingNames.OutPdSmAddress, xNode.Value));
+                                lsettings.Add(new SlaveSetting(SettingNames.OutPdSmAddress, number(xNode.Value)));
                             }
                             break;
                         case "Inputs":
                             xNode = xSM.Attributes["StartAddress"];
                             if (xNode != null)
                             {
-                                lsettings.Add(new SlaveSetting(SettingNames.InPdSmAddress, xNode.Value));
+                                lsettings.Add(new SlaveSetting(SettingNames.InPdSmAddress, number(xNode.Value)));
                             }
                             break;
                         default:
@@ -1356,7 +1357,7 @@ namespace ET9300Utilities.ET9300Project
             xNode = xESI.SelectSingleNode("/EtherCATInfo/Descriptions/Devices/Device/Eeprom/ByteSize");
             if (xNode != null)
             {
-                lsettings.Add(new SlaveSetting(SettingNames.EepromSize, xNode.InnerText));
+                lsettings.Add(new SlaveSetting(SettingNames.EepromSize, number(xNode.InnerText)));
             }
             xNode = xESI.SelectSingleNode("/EtherCATInfo/Descriptions/Devices/Device/Eeprom/BootStrap");
             if (xNode != null)

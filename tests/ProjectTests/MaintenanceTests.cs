@@ -94,15 +94,31 @@ namespace ET9300Utilities.Tests.ProjectTests
             project.CreateDeviceDescription(esi);
 
             SlaveSetting[] settings = SlaveSetting.ParseESI(esi);
-            Assert.Equal("#x1000", settings.Single(x => x.Name == "DEF_MBX_WRITE_ADDRESS").Value);
-            Assert.Equal("#x1080", settings.Single(x => x.Name == "DEF_MBX_READ_ADDRESS").Value);
+            Assert.Equal("0x1000", settings.Single(x => x.Name == "DEF_MBX_WRITE_ADDRESS").Value);
+            Assert.Equal("0x1080", settings.Single(x => x.Name == "DEF_MBX_READ_ADDRESS").Value);
             Assert.Equal("0x00000123", settings.Single(x => x.Name == "PRODUCT_CODE").Value);
+
+            // another project that takes these settings describes the same device
+            string otherDir = TestData.NewFolder();
+            ProjectData.WriteConfiguration(otherDir, MainC, "", new[] { "PREOPTIMEOUT", "hex(4)", "0x1", "SLAVE_INFORMATION" }, new[] { "DEF_MBX_WRITE_ADDRESS", "uint16", "0x1800", "MAILBOX" }, new[] { "ESC_EEPROM_SIZE", "hex(8)", "0x100", "EEPROM" });
+            var other = new SlaveProject(otherDir);
+            foreach (SlaveSetting setting in settings.Where(x => other.SlaveSettings.Contains(x.Name)))
+                other.SlaveSettings[setting.Name].Value = setting.Value;
+            string otherEsi = Path.Combine(otherDir, "dev.xml");
+            other.CreateDeviceDescription(otherEsi);
+            var first = new XmlDocument();
+            first.Load(esi);
+            var doc = new XmlDocument();
+            doc.Load(otherEsi);
+            foreach (string path in new[] { "//Timeout/PreopTimeout", "//Timeout/SafeopOpTimeout", "//Sm[1]/@StartAddress", "//Sm[1]/@DefaultSize", "//Sm[2]/@StartAddress", "//Eeprom/ByteSize" })
+                Assert.Equal(first.SelectSingleNode(path).InnerText, doc.SelectSingleNode(path).InnerText);
+            other.CreateNewSourceFiles(Path.Combine(otherDir, "src"));
+            Assert.Matches(@"#define DEF_MBX_WRITE_ADDRESS\s+0x1000\b", File.ReadAllText(Path.Combine(otherDir, "src", "ecat_def.h")));
 
             string second = Path.Combine(dir, "dev2.xml");
             File.Copy(esi, second);
             string combined = Path.Combine(dir, "all.xml");
             EsiGenerator.CombineEsiFiles(new[] { esi, second }, combined);
-            var doc = new XmlDocument();
             doc.Load(combined);
             Assert.Equal(2, doc.SelectNodes("/EtherCATInfo/Descriptions/Devices/Device").Count);
 
