@@ -16,7 +16,7 @@ namespace ET9300Utilities.Tests
     {
         public static string NewFolder()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "et9300tests", Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "slavetooltests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
         }

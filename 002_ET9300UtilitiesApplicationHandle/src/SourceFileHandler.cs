@@ -33,7 +33,7 @@ namespace ET9300Utilities.ApplicationHandler
             IEnumerable<string> includes = application.ContainsModules
                 ? application.ModuleDictionaries.Select(x => string.Format("#include \"{0}.h\"", x.OdFileName))
                 : new string[0];
-            return FillTemplate(Resource.CustomApplication_c, application.Name).Replace("[OD_INCLUDES]", string.Join(Environment.NewLine, includes)).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+            return FillTemplate(Resource.CustomApplication_c, application.Name, application.NameUpperCase).Replace("[OD_INCLUDES]", string.Join(Environment.NewLine, includes)).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
         }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace ET9300Utilities.ApplicationHandler
         /// </summary>
         public static string[] CreateApplication_HeaderFile(string appName)
         {
-            return FillTemplate(Resource.CustomApplication_h, appName).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+            return FillTemplate(Resource.CustomApplication_h, appName, UpperCaseName(appName)).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
         }
 
         /// <summary>
@@ -85,14 +85,17 @@ namespace ET9300Utilities.ApplicationHandler
             return lines.SelectMany(x => x.Replace("_[APPL_NAME]_OBJECTS_H_", guard).Replace("[APPL_NAME]", upperName).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None)).ToArray();
         }
 
-        private static string FillTemplate(string template, string appName)
+        private static string FillTemplate(string template, string appName, string upperName)
         {
-            return template.Replace("[APPL_NAME]", UpperCaseName(appName))
+            return template.Replace("[APPL_NAME]", upperName)
                 .Replace("[APPL_TITLE]", appName)
                 .Replace("[APPL_FILE]", GetValidFileName(appName))
                 .Replace("[OD_FILE]", new ObjectInfoCollection() { Name = appName }.OdFileName);
         }
 
+        /// <summary>
+        /// The application's upper case name where only its name is at hand
+        /// </summary>
         private static string UpperCaseName(string appName)
         {
             return new SlaveApplication(new ObjectInfoCollection() { Name = appName }).NameUpperCase;

@@ -8,9 +8,7 @@ namespace ET9300Utilities.Tests.ApplicationHandler
 {
     public class ApplicationFilesTests
     {
-        /// <summary>
-        /// Runs the call; opening the written file needs a viewer, whose absence is the code's own error.
-        /// </summary>
+        // opening the written file needs a viewer, whose absence is the code's own error
         private static void WriteAndOpen(Action call, string openError)
         {
             try
@@ -41,7 +39,10 @@ namespace ET9300Utilities.Tests.ApplicationHandler
             Assert.Empty(od);
 
             Assert.Throws<Exception>(() => OdFileHandler.CreateAndOpenApplicationTableFile(Path.Combine(dir, "missing", "New"), ".csv"));
-            WriteAndOpen(() => ExcelParser.OpenNewExcelTemplate("NewTemplate"), "Failed to open Excel template file.");
+            string name = Guid.NewGuid().ToString("N");
+            WriteAndOpen(() => ExcelParser.OpenNewExcelTemplate(name), "Failed to open Excel template file.");
+            File.Move(Path.Combine(Path.GetTempPath(), name + ".xltx"), Path.Combine(dir, "T.xlsx"));
+            Assert.Equal(0x10, new XlsxParser(Path.Combine(dir, "T.xlsx")).GetObjectDictionary(0).ObjectIndexIncrement);
         }
 
         [Fact]

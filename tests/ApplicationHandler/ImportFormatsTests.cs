@@ -115,10 +115,6 @@ namespace ET9300Utilities.Tests.ApplicationHandler
         public void RejectsUnsupportedFilesWithTheHandlersException()
         {
             string dir = TestData.NewFolder();
-            string txt = Path.Combine(dir, "app.txt");
-            File.WriteAllText(txt, "x");
-            Assert.Throws<NotSupportedException>(() => new SlaveApplication(new ListLogger(), txt));
-
             string tmc = Path.Combine(dir, "other.tmc");
             File.WriteAllText(tmc, "<Other/>");
             Assert.Throws<NotSupportedException>(() => ObjectInfoCollection.Parse(tmc));

@@ -62,13 +62,13 @@ namespace ET9300Utilities.Tests.ApplicationHandler
         {
             SlaveApplication app = ImportModularDevice();
             ObjectInfoCollection input = app.ModuleDictionaries[0x11];
-            input.AutoCreatePdoMappingObjects(null, false, 1);
+            app.AutoCreatePdoMappingObjects(null, false);
             input[(ushort)0x1A00].Name = "Own mapping";
 
-            input.AutoCreatePdoMappingObjects(null, false, 1);
+            app.AutoCreatePdoMappingObjects(null, false);
             Assert.Equal("Own mapping", input[(ushort)0x1A00].Name);
 
-            input.AutoCreatePdoMappingObjects(null, true, 1);
+            app.AutoCreatePdoMappingObjects(null, true);
             Assert.NotEqual("Own mapping", input[(ushort)0x1A00].Name);
         }
     }

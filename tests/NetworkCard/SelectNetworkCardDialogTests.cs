@@ -51,16 +51,15 @@ namespace ET9300Utilities.Tests.NetworkCard
         public void ReturnsTheCardChosenInTheListOrThePreselection()
         {
             NetworkcardHandler[] cards = NetworkcardHandler.GetNetworkcards();
-            Assert.NotEmpty(cards);
+            Assert.True(cards.Length > 1, "a second card is needed");
             NetworkInterface preselect = cards[0].Nic;
-            int chosen = cards.Length - 1;
 
             NetworkInterface result = ShowDialog(preselect, dlg =>
             {
-                dlg.Controls.OfType<ComboBox>().Single().SelectedIndex = chosen;
+                dlg.Controls.OfType<ComboBox>().Single().SelectedIndex = 1;
                 dlg.Controls.OfType<Button>().Single().PerformClick();
             });
-            Assert.Same(cards[chosen].Nic, result);
+            Assert.Same(cards[1].Nic, result);
 
             result = ShowDialog(preselect, dlg => dlg.Close());
             Assert.Same(preselect, result);

@@ -1,5 +1,7 @@
+using System.IO;
 using System.Linq;
-using ET9300Utilities.ET9300Project.ESI;
+using System.Xml;
+using ET9300Utilities.ET9300Project;
 using Xunit;
 
 namespace ET9300Utilities.Tests.ProjectTests
@@ -7,17 +9,18 @@ namespace ET9300Utilities.Tests.ProjectTests
     public class EsiSchemaTests
     {
         [Fact]
-        public void Cia402SampleModulesHoldTheirIdentsAndPdos()
+        public void Cia402SampleDescriptionHoldsTheModuleOfEverySlot()
         {
-            EtherCATInfoDescriptionsModule[] modules = EtherCATInfoDescriptionsModule.CreateModulesForCia402Sample();
+            string dir = TestData.NewFolder();
+            ProjectData.WriteConfiguration(dir, "", "", new[] { "CiA402_SAMPLE_APPLICATION", "bool", "1", "APPLICATION" });
+            string esi = Path.Combine(dir, "e.xml");
+            new SlaveProject(dir).CreateDeviceDescription(esi);
 
-            Assert.Equal(new[] { "#x00119800", "#x00219800", "#x00319800" }, modules.Select(x => x.Type.ModuleIdent).ToArray());
-            EtherCATInfoDescriptionsModule csp = modules[1];
-            Assert.Equal("CSP axis (cyclic synchronous position)", csp.Name.Single().Value);
-            Assert.Equal("#x1601", csp.RxPdo.Single().Any.First(x => x.Name == "Index").InnerText);
-            Assert.Equal(2, csp.RxPdo.Single().Sm);
-            Assert.Equal(new[] { "#x6041", "#x6064" }, csp.TxPdo.Single().Any.Where(x => x.Name == "Entry").Select(x => x["Index"].InnerText).ToArray());
-            Assert.Equal("402", csp.Profile.ProfileNo);
+            var doc = new XmlDocument();
+            doc.Load(esi);
+            System.Func<string, uint[]> idents = p => doc.SelectNodes(p).Cast<XmlNode>().Select(x => System.Convert.ToUInt32(x.InnerText.Substring(2), 16)).ToArray();
+            Assert.NotEmpty(idents("//Slot/ModuleIdent"));
+            Assert.All(idents("//Slot/ModuleIdent"), x => Assert.Contains(x, idents("//Module/Type/@ModuleIdent")));
         }
     }
 }

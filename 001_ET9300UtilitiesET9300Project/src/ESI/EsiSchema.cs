@@ -340,8 +340,6 @@ namespace ET9300Utilities.ET9300Project.ESI
     [Serializable()]
     public partial class PdoType
     {
-        private static readonly Dictionary<string, XmlSerializer> Serializers = new Dictionary<string, XmlSerializer>();
-
         [XmlAttribute()]
         public string Fixed { get; set; }
 
@@ -362,15 +360,7 @@ namespace ET9300Utilities.ET9300Project.ESI
         /// </summary>
         public static List<PdoType> CreatePdoElements(ObjectInfoCollection od, string elementName)
         {
-            XmlSerializer serializer;
-            lock (Serializers)
-            {
-                if (!Serializers.TryGetValue(elementName, out serializer))
-                {
-                    serializer = new XmlSerializer(typeof(PdoType), new XmlRootAttribute(elementName));
-                    Serializers.Add(elementName, serializer);
-                }
-            }
+            XmlSerializer serializer = new XmlSerializer(typeof(PdoType), new XmlRootAttribute(elementName));
             List<PdoType> retVal = new List<PdoType>();
             foreach (XmlNode node in EsiGenerator.CreatePdoElements(od, elementName))
                 retVal.Add((PdoType)serializer.Deserialize(new XmlNodeReader(node)));
@@ -481,7 +471,6 @@ namespace ET9300Utilities.ET9300Project.ESI
         [XmlChoiceIdentifier("ItemsElementName")]
         public object[] Items { get; set; }
 
-        [XmlElement("ItemsElementName")]
         [XmlIgnore()]
         public ItemsChoiceType3[] ItemsElementName { get; set; }
     }

@@ -10,8 +10,7 @@ namespace ET9300Utilities.SystemFunctions
         /// </summary>
         public static bool StringToBool(string value)
         {
-            value = value?.Trim();
-            return value == "1" || string.Equals(value, "true", System.StringComparison.OrdinalIgnoreCase);
+            return ET9300Utilities.ApplicationHandler.EsiFileHandler.GetBool(value);
         }
 
         /// <summary>

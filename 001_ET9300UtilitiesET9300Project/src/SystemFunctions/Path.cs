@@ -16,15 +16,12 @@ namespace ET9300Utilities.SystemFunctions
         }
 
         /// <summary>
-        /// Absolute path of the file fileName in the folder path (relative to baseDir); the extension
-        /// is appended when the file name has none.
+        /// Absolute path of the file fileName in the folder path (relative to baseDir); a caller
+        /// passes an empty extension, which changes nothing.
         /// </summary>
         public static string GetAbsoluteFilePath(string baseDir, string path, string fileName, string extension = null)
         {
-            string file = System.IO.Path.Combine(GetAbsolutePath(baseDir, path), fileName ?? string.Empty);
-            if (!string.IsNullOrEmpty(extension) && !System.IO.Path.HasExtension(file))
-                file += extension;
-            return file;
+            return System.IO.Path.Combine(GetAbsolutePath(baseDir, path), fileName ?? string.Empty);
         }
     }
 }
