@@ -701,9 +701,9 @@ namespace ET9300Utilities.ApplicationHandler
             }
 
             // A number is stored with its lowest byte first over the type's full length, as the
-            // other readers do; "0x1234" of an UNSIGNED16 gives "3412".
+            // other readers do; "0x1234" of an UNSIGNED16 gives "3412". Strings and arrays keep their order.
             int bits = GetBitLength(GetCoeName(id));
-            if (bits > 0)
+            if (bits > 0 && !IsArrayType(id))
             {
                 data = DataTable.GetHexString("0x" + data.PadLeft((bits + 7) / 8 * 2, '0'));
             }

@@ -93,11 +93,12 @@ namespace ET9300Utilities.Tests.ApplicationHandler
             string eds = Path.Combine(dir, "app.eds");
             File.WriteAllLines(eds, new[] { "[1000]", "ParameterName=Device type", "ObjectType=0x7", "DataType=0x0007", "AccessType=ro", "DefaultValue=0x00001389", "",
                 "[2000]", "ParameterName=Params", "ObjectType=0x9", "", "[2000sub1]", "ParameterName=Gain", "ObjectType=0x7", "DataType=0x0006", "AccessType=rw", "DefaultValue=0x1234", "",
-                "[2000sub2]", "ParameterName=Real", "ObjectType=0x7", "DataType=0x0008", "DefaultValue=1.5", "", "[2000sub3]", "ParameterName=Small", "ObjectType=0x7", "DataType=0x0002", "DefaultValue=-1", "" });
+                "[2000sub2]", "ParameterName=Real", "ObjectType=0x7", "DataType=0x0008", "DefaultValue=1.5", "", "[2000sub3]", "ParameterName=Small", "ObjectType=0x7", "DataType=0x0002", "DefaultValue=-1", "",
+                "[2000sub4]", "ParameterName=Bytes", "ObjectType=0x7", "DataType=0x000A", "DefaultValue=0x0102", "" });
             od = ObjectInfoCollection.Parse(eds);
             Assert.Equal("app", od.Name);
             Assert.Equal("89130000", od[(ushort)0x1000].Entries[0].DefaultData);
-            Assert.Equal(new[] { "3412", "0000C03F", "FF" }, od[(ushort)0x2000].Entries.Select(x => x.DefaultData).ToArray());
+            Assert.Equal(new[] { "3412", "0000C03F", "FF", "0102" }, od[(ushort)0x2000].Entries.Select(x => x.DefaultData).ToArray());
             Assert.Equal(EntryFlags.rw, od[(ushort)0x2000].Entries[1].Flags);
             Assert.Equal("Gain", od[(ushort)0x2000].Entries[1].Name);
 
