@@ -16,7 +16,9 @@ namespace ET9300Utilities.ApplicationHandler
         /// </summary>
         public override ObjectInfoCollection ParseFile(string odFile)
         {
-            ProfileRangeCollection profileranges = GetProfileRanges(odFile);
+            XmlDocument doc = new XmlDocument();
+            doc.Load(odFile);
+            ProfileRangeCollection profileranges = GetProfileRanges(doc);
             if (profileranges.Count == 0)
             {
                 throw new ProfileNotFoundException("No Profile/Object dictionary defined");
@@ -24,14 +26,12 @@ namespace ET9300Utilities.ApplicationHandler
             ObjectInfoCollection retVal = GetObjectDictionary(profileranges[0]);
 
             // the test flags and the unit of an entry have no table column: they are taken from the file
-            XmlDocument doc = new XmlDocument();
-            doc.Load(odFile);
             foreach (XmlNode entry in doc.SelectNodes("(//Profile)[1]/Object/Entry"))
             {
                 ushort index, si;
                 EntryInfo ei = null;
-                if (EsiFileHandler.TryGetUint16(entry.ParentNode.Attributes["Index"]?.Value, out index) && EsiFileHandler.TryGetUint16(entry.Attributes["Subindex"]?.Value, out si) && retVal.Contains(index))
-                    ei = retVal[index][si];
+                if (EsiFileHandler.TryGetUint16(entry.ParentNode.Attributes["Index"]?.Value, out index) && EsiFileHandler.TryGetUint16(entry.Attributes["Subindex"]?.Value, out si))
+                    ei = retVal[index]?[si];
                 if (ei == null)
                     continue;
                 foreach (XmlAttribute flag in entry.SelectNodes("TestFlags/@*"))
@@ -54,6 +54,11 @@ namespace ET9300Utilities.ApplicationHandler
         {
             XmlDocument doc = new XmlDocument();
             doc.Load(file);
+            return GetProfileRanges(doc);
+        }
+
+        private static ProfileRangeCollection GetProfileRanges(XmlDocument doc)
+        {
             ProfileRangeCollection retVal = new ProfileRangeCollection();
             foreach (XmlNode profile in doc.SelectNodes("//Profile"))
             {
