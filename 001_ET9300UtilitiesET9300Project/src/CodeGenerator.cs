@@ -226,7 +226,7 @@ namespace ET9300Utilities.ET9300Project
                             continue;
                         }
 
-                        string[] OrigFile = (string[])framed_file.Content;
+                        string[] OrigFile = (string[])((string[])framed_file.Content).Clone();
                         for (int ii = 0; ii < OrigFile.Length; ii++)
                         {
                             // Comments are stripped before the #if test, so a directive that
@@ -541,7 +541,7 @@ namespace ET9300Utilities.ET9300Project
                                     }
                                     else if (NewCodeType == SrcCodeType.unknown)
                                     {
-                                        // The #elif is rewritten to #if in the shared Lines array,
+                                        // The #elif is rewritten to #if in this evaluation's copy of the lines,
                                         // because its earlier siblings were removed and an emitted
                                         // #elif would have no opening #if.
                                         Lines[currentLine] = Lines[currentLine].Replace("#elif", "#if");
@@ -652,6 +652,8 @@ namespace ET9300Utilities.ET9300Project
                         if (NormalizeLine(Lines[currentLine], true, true).Contains("#if"))
                         {
                             currentLine = HandleIfBlock(ref _OutputContent, _ParentCodeType, Lines, currentLine, ConfigDefines, options, _ParentToolString);
+                            if (currentLine < 0)
+                                return -1;
                         }
                         else
                         {
@@ -695,7 +697,7 @@ namespace ET9300Utilities.ET9300Project
                 commentOff = OutLine.IndexOf("/*");
                 while (commentOff >= 0)
                 {
-                    int commentEnd = OutLine.IndexOf("*/");
+                    int commentEnd = OutLine.IndexOf("*/", commentOff);
                     if (commentEnd > 0)
                         OutLine = OutLine.Substring(0, commentOff) + " " + OutLine.Substring(commentEnd + 2);
                     else
@@ -874,7 +876,7 @@ namespace ET9300Utilities.ET9300Project
         static private object EvaluateExpression(Define TriggerDefine, string expression, DefineCollection settings)
         {
             object result = null;
-            var regex = new Regex("(?<define>[A-Z|_][A-Za-z0-9_]+)");
+            var regex = new Regex("(?<define>[A-Z_][A-Za-z0-9_]+)");
             string strValue = "1";
             Define item = null;
             // Matches are taken from the original text, but each Replace with count 1 rewrites the
@@ -936,7 +938,7 @@ namespace ET9300Utilities.ET9300Project
                     // Comparisons are folded before the digit-to-bool mapping below, because "1 >
                     // 0" would otherwise become "True > False".
                     expression = expression.Replace("1 > 0", "True").Replace("0 > 1", "False").Replace("0 > 0", "False").Replace("1 > 1", "False").Replace("0 != 1", "True");
-                    expression = expression.Replace("!", " NOT ").Replace("&&", " AND ").Replace("||", " OR ").Replace("1", "True").Replace("0", "False");
+                    expression = expression.Replace("!=", "<>").Replace("!", " NOT ").Replace("&&", " AND ").Replace("||", " OR ").Replace("1", "True").Replace("0", "False");
                 }
                 expression = expression.Replace("==", "=");
                 try

@@ -175,7 +175,7 @@ namespace ET9300Utilities.ET9300Project
                     XmlAttribute attrObj = this.DocumentElement.Attributes["ToolVersion"];
                     if (attrObj != null)
                     {
-                        int IsAvailable = AssemblyInfo.AssemblyVersionString.CompareTo(GetClearValue(attrObj.Value));
+                        int IsAvailable = AssemblyInfo.AssemblyVersion.CompareTo(new Version(GetClearValue(attrObj.Value)));
                         if ((IsAvailable == 0) || (IsAvailable > 0))
                         {
                             return true;

@@ -132,9 +132,8 @@ namespace ET9300Utilities.ET9300Project
         /// <returns>hash code</returns>
         public override int GetHashCode()
         {
-            // The hash comes from the object identity, not the name, so two defines that are equal
-            // by name can still hash differently in a hash-based set or dictionary.
-            return base.GetHashCode();
+            // The hash comes from the name, as equality does.
+            return Name == null ? 0 : Name.GetHashCode();
         }
 
         /// <summary>

@@ -78,8 +78,7 @@ namespace ET9300Utilities.ET9300Project
                     XmlNode cnode = esinode.ChildNodes[i];
                     if (cnode.Name == "Value")
                     {
-                        // The value list is created lazily, so a fragment without Value children
-                        // keeps it null.
+                        // A fragment without Value children keeps an empty value list.
                         if (_FragmentValues == null)
                             _FragmentValues = new List<EsiFragmentValue>();
                         _FragmentValues.Add(new EsiFragmentValue(cnode, settings));
@@ -102,7 +101,7 @@ namespace ET9300Utilities.ET9300Project
             // text or, failing that, its path.
             if (esi.Value == null || esi.Value.Length == 0)
             {
-                string maketext = string.Join(" ", esi.Text);
+                string maketext = esi.Text != null ? string.Join(" ", esi.Text) : null;
                 if(string.IsNullOrEmpty(maketext))
                 {
                     maketext = esi.Path;
@@ -139,7 +138,7 @@ namespace ET9300Utilities.ET9300Project
         private void SetDefaultValues()
         {
             _Path = null;
-            _FragmentValues = null;
+            _FragmentValues = new List<EsiFragmentValue>();
             _Comment = string.Empty;
             _bUserFragment = false;
         }
@@ -172,8 +171,7 @@ namespace ET9300Utilities.ET9300Project
                 cnode.Attributes.Append(xatt);
             }
 
-            // Assumes FragmentValues is not null; a fragment read from an ESI node with no Value
-            // children would fail here.
+            // A fragment read from an ESI node with no Value children writes no values.
             foreach (var value in _FragmentValues)
             {
                 value.CreateXmlElement(xDoc, cnode);
@@ -261,7 +259,7 @@ namespace ET9300Utilities.ET9300Project
                             // Data types match by their Name text; a user fragment replaces the
                             // existing entry, a generated one is skipped to keep the existing
                             // entry.
-                            foreach (XmlNode node in xxml_node.SelectNodes(_Path + "/DataType/Name"))
+                            foreach (XmlNode node in xxml_node.SelectNodes("DataType/Name"))
                             {
                                 if (node.InnerText == xel_name.InnerText)
                                 {
@@ -282,7 +280,7 @@ namespace ET9300Utilities.ET9300Project
                             // as data types.
                             XmlElement xel_name = xImportNode["Index"];
 
-                            foreach (XmlNode node in xxml_node.SelectNodes(_Path + "/Object/Index"))
+                            foreach (XmlNode node in xxml_node.SelectNodes("Object/Index"))
                             {
                                 if (node.InnerText == xel_name.InnerText)
                                 {

@@ -31,12 +31,15 @@ namespace ET9300Utilities.ET9300Project
     }
 
     /// <summary>
-    /// Hashes the inner list reference, so two collections that compare equal can still give
-    /// different hash codes.
+    /// Hashes the issues in their order, so two collections that compare equal give the same
+    /// hash code.
     /// </summary>
     public override int GetHashCode()
     {
-      return Items.GetHashCode();
+      int hash = 17;
+      foreach (Issue issue in Items)
+        hash = hash * 31 + (issue == null ? 0 : issue.GetHashCode());
+      return hash;
     }
 
     public static bool operator !=(IssueCollection x, IssueCollection y)

@@ -231,9 +231,10 @@ namespace ET9300Utilities.ET9300Project
 				string strMaxVersion = string.Empty;
 				for (int iIndex = 0; iIndex < this.Items.Count; iIndex++ )
 				{
-					// This is a string comparison, not a numeric one. "5.9" ranks above "5.10"
-					// because '9' sorts after '1'. An empty collection yields an empty string.
-					if (strMaxVersion.CompareTo(this.Items[iIndex].To) < 0)
+					// Versions compare by their numbers, so "5.10" ranks above "5.9". An empty
+					// collection yields an empty string.
+					Version version;
+					if (Version.TryParse(this.Items[iIndex].To, out version) && (strMaxVersion.Length == 0 || version > new Version(strMaxVersion)))
 					{
 						strMaxVersion = this.Items[iIndex].To;
 					}
@@ -354,11 +355,15 @@ namespace ET9300Utilities.ET9300Project
 					{
 						currentBase = this.Items[iIndex].To;
 						foundNewBase = true;
+						if (currentBase.Equals(to))
+						{
+							return true;
+						}
 					}
 				}
 				MaximumIterationCounter--;
 			} while (foundNewBase && (MaximumIterationCounter > 0));
-			// The result is true only if the last pass ended exactly on to.
+			// The result is true only if a hop ended exactly on to.
 			return currentBase.Equals(to);
 		}
 	}

@@ -21,7 +21,7 @@ namespace ET9300Utilities.ET9300Project
 		/// <summary>
 		/// The regular expression pattern used for evaluation of the expression, in this instance used for the evaluation of the relevant settings for a conflict
 		/// </summary>
-		private const string RegExPattern = "(?<define>[A-Z|_][A-Za-z0-9_]+)";
+		private const string RegExPattern = "(?<define>[A-Z_][A-Za-z0-9_]+)";
 
 		#endregion
 
@@ -205,9 +205,9 @@ namespace ET9300Utilities.ET9300Project
 									}
 								}
 							}
-							// This is set before Type is parsed. An unknown type therefore throws
-							// after this point, and the logged conflict is still linked. A missing
-							// Type leaves _Type at its enum default and _ConflictImage null.
+							// This is set before Type is parsed. An unknown type throws after this
+							// point and is logged, and the conflict is not created. A missing Type
+							// leaves _Type at its enum default and _ConflictImage null.
 							bConflictCreated = true;
 
 							xAttribute = xNode.Attributes["Type"];
@@ -247,6 +247,7 @@ namespace ET9300Utilities.ET9300Project
 				catch (Exception ex)
 				{
 					logger.AppendToLogger(LogLevel.Error, "Failed to create Conflict instance {0}", ex.Message);
+					bConflictCreated = false;
 				}
 			}
 
@@ -294,7 +295,9 @@ namespace ET9300Utilities.ET9300Project
 		/// </summary>
 		public void Dispose()
 		{
-			// Detaching the handlers stops the settings from calling back into this conflict.
+			// The settings drop an active conflict, and detaching the handlers stops them from
+			// calling back into this conflict.
+			this.OnActiveStateChange(false);
 			this.ClearLinkedSettingList();
 			_RegExpression = null;
 		}
@@ -329,6 +332,8 @@ namespace ET9300Utilities.ET9300Project
 					}
 					cpyConflict._LinkedSettings.Add(cpyConflict._SlvProject.SlaveSettings[setting.Name]);
 					cpyConflict._SlvProject.SlaveSettings[setting.Name].PropertyChanged += cpyConflict._SettingPropertyChanged;
+					if (cpyConflict._bActive)
+						cpyConflict._SlvProject.SlaveSettings[setting.Name].AddToActiveConflictList(cpyConflict);
 				}
 			}
 
@@ -393,13 +398,12 @@ namespace ET9300Utilities.ET9300Project
 
 					if (FoundSetting != null)
 					{
-						// The list holds each setting once. The handler is attached on every match
-						// of the token.
+						// The list holds each setting once, and its handler is attached once.
 						if (!_LinkedSettings.Contains(FoundSetting))
 						{
 							_LinkedSettings.Add(FoundSetting);
+							FoundSetting.PropertyChanged += _SettingPropertyChanged;
 						}
-						FoundSetting.PropertyChanged += _SettingPropertyChanged;
 					}
 				}
 			}
@@ -662,6 +666,12 @@ namespace ET9300Utilities.ET9300Project
 		protected override void ClearItems()
 		{
 			base.ClearItems();
+			OnItemsChanged();
+		}
+
+		protected override void InsertItem(int index, SettingsConflict item)
+		{
+			base.InsertItem(index, item);
 			OnItemsChanged();
 		}
 

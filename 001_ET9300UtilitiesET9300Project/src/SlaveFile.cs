@@ -338,7 +338,7 @@ namespace ET9300Utilities.ET9300Project
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return _Name == null ? 0 : _Name.GetHashCode();
         }
         #endregion
 
@@ -362,10 +362,10 @@ namespace ET9300Utilities.ET9300Project
         {
             this._Name = BaseFile.Name;
             this._FileType = BaseFile.FileType;
-            this._Version = BaseFile.Version;
+            this._Version = BaseFile._Version;
             this._ActiveExpression = BaseFile.ActiveExpression;
             this._Flags = BaseFile.Flags;
-            this._HistoryLog = BaseFile._HistoryLog;
+            this._HistoryLog = new SlaveFileChangeLogCollection();
 
             if (NewContent != null)
             {
@@ -649,7 +649,7 @@ namespace ET9300Utilities.ET9300Project
                                     }
                                 }
 
-                                if (FileType == SlaveFileType.patch)
+                                if (FileType == SlaveFileType.patch || bUserFiles)
                                 {
                                     _Flags |= FileFlags.UserFile;
                                 }
@@ -681,7 +681,7 @@ namespace ET9300Utilities.ET9300Project
 
                 if (ForceVersionValidation)
                 {
-                    if (!this._Version.StartsWith(RequiredVersion))
+                    if (this._Version == null || RequiredVersion == null || !this._Version.StartsWith(RequiredVersion))
                     {
                         if (RequiredVersion == null)
                             RequiredVersion = "\"null\"";
@@ -911,7 +911,7 @@ namespace ET9300Utilities.ET9300Project
                 return;
             }
 
-            if (this._LocalFile != localfile)
+            if (this._LocalFile != localfile || this._FileWatch == null)
             {
                 _LocalFile = localfile;
                 
@@ -1027,7 +1027,7 @@ namespace ET9300Utilities.ET9300Project
             }
 
             _Summary = string.Empty;
-            _Version = null;
+            _Version = _Content is string[] ? null : _Version;
 
             if (_Content is string[])
             {

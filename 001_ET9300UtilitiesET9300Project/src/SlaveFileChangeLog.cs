@@ -5,7 +5,7 @@ namespace ET9300Utilities.ET9300Project {
     /// <summary>
     /// One change-log entry, tying a version, code markup and description to a slave file.
     /// </summary>
-    public class SlaveFileChangeLog : IDisposable {
+    public class SlaveFileChangeLog : IDisposable, INotifyPropertyChanged {
 
         //fields
         private Version _FileVersion;
@@ -18,7 +18,7 @@ namespace ET9300Utilities.ET9300Project {
         /// <summary>
         /// raised when a property of the change log entry has changed
         /// </summary>
-        private event PropertyChangedEventHandler PropertyChanged;
+        public event PropertyChangedEventHandler PropertyChanged;
 
 
         //properties

@@ -244,10 +244,12 @@ namespace ET9300Utilities.ET9300Project {
                 return;
             int indx = IndexOf(file);
 
-            // An entry found by IndexOf is replaced in place through SetItem; otherwise the file
-            // is appended.
-            if (indx >= 0)
-                SetItem(indx, file);
+            // An entry found by IndexOf (by name) is replaced in place through SetItem when
+            // replaceExisting is set, else kept; otherwise the file is appended.
+            if (indx >= 0) {
+                if (replaceExisting)
+                    SetItem(indx, file);
+            }
             else {
                 Add(file);
             }

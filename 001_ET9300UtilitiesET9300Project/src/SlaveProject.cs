@@ -281,7 +281,7 @@ namespace ET9300Utilities.ET9300Project
                 _ConfigFile = this._ConfigFile,
                 _ConfigFileComment = this._ConfigFileComment,
                 _ConfigFileVersion = this._ConfigFileVersion,
-                _SettingGroupInfos = this._SettingGroupInfos.Copy(),
+                _SettingGroupInfos = this._SettingGroupInfos?.Copy(),
                 _SourceCodeOutputDir = this._SourceCodeOutputDir,
                 EsiOutputDir = this.EsiOutputDir
                 #endregion
@@ -309,6 +309,11 @@ namespace ET9300Utilities.ET9300Project
             }
 
             t._SlaveFiles = this._SlaveFiles?.CopyTo();
+            if (t._SlaveFiles != null)
+            {
+                t._SlaveFiles.FilePropertyChanged += t.File_PropertyChanged;
+                t._SlaveFiles.CollectionChanged += t._SlaveFiles_CollectionChanged;
+            }
 
             if (_SlaveSettings != null)
             {
@@ -387,6 +392,7 @@ namespace ET9300Utilities.ET9300Project
                     catch
                     {
                     }
+                    key.Close();
                 }
 
                 if (String.IsNullOrEmpty(configurationFiles))
@@ -406,14 +412,15 @@ namespace ET9300Utilities.ET9300Project
                         catch
                         {
                         }
+                        key.Close();
                     }
                     #endregion
                 }
                 #endregion
             }
 
-            // in case there was a problem with opening the project file, the project shouldbe cleared
-            if (!CreateProject(configurationFiles))
+            // in case there was no project file or a problem with opening it, the project shouldbe cleared
+            if (String.IsNullOrEmpty(configurationFiles) || !CreateProject(configurationFiles))
             {
                 ClearCurrentProject();
             }
@@ -473,12 +480,11 @@ namespace ET9300Utilities.ET9300Project
                     // check second level
                     if (sourceDir.EndsWith(@"\cfg"))
                     {
-                        sourceDir = sourceDir.Replace(@"\cfg", @"\src");
+                        sourceDir = sourceDir.Substring(0, sourceDir.Length - 4) + @"\src";
                         // Falls back to the sibling "src" folder when the config folder holds no C
-                        // files, e.g. "...\Proj\cfg" becomes "...\Proj\src". The length check
-                        // after it can never be below zero, so sourceDir is kept even when "src"
-                        // has no C files either.
-                        if (Directory.GetFiles(sourceDir, "*.c").Length < 0)
+                        // files, e.g. "...\Proj\cfg" becomes "...\Proj\src". A missing "src"
+                        // folder or one without C files leaves no source folder.
+                        if (!Directory.Exists(sourceDir) || Directory.GetFiles(sourceDir, "*.c").Length == 0)
                         {
                             sourceDir = String.Empty;
                         }

@@ -306,6 +306,7 @@ namespace ET9300Utilities.ET9300Project
         /// </summary>
         public SlaveSetting(SlaveProject project, string name, object value) : base(name, string.Format("{0}", value))
         {
+            _SlvProject = project;
             _SettingType = SettingValueTypeConverter.GetSettingValueType(value);
         }
 
@@ -897,9 +898,9 @@ namespace ET9300Utilities.ET9300Project
                         sCalculatedValue = CalculateValue(null, _SlvProject.SlaveSettings, false);
                     }
                 }
-                // Whether a value is emitted depends on the stored Value, not the calculated one.
-                // A null or empty Value gives a bare "#define NAME".
-                if (!string.IsNullOrEmpty(Value))
+                // Whether a value is emitted depends on the calculated value. A null or empty
+                // value gives a bare "#define NAME".
+                if (!string.IsNullOrEmpty(sCalculatedValue))
                 {
                     sVal = sVal.PadRight(50, ' ');
                     if (_SettingType == SettingValueType.String)
@@ -999,8 +1000,9 @@ namespace ET9300Utilities.ET9300Project
                         // All entries but the last become <Value> children with exactly Expression
                         // and Value, the two attributes the reader requires. The last becomes the
                         // "default" attribute, which the reader appends last, so order survives a
-                        // round trip. Three entries give two children plus default.
-                        if (i < (DefaultValues.Count - 1))
+                        // round trip; a last entry with an expression stays a <Value> child. Three
+                        // entries give two children plus default.
+                        if (i < (DefaultValues.Count - 1) || !string.IsNullOrEmpty(DefaultValues[i].Expression))
                         {
                             XmlNode xVal = xDoc.CreateNode(XmlNodeType.Element, @"Value", null);
                             xAttrib = xDoc.CreateAttribute(@"Expression");

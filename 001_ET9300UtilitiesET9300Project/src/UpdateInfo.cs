@@ -88,6 +88,8 @@ namespace ET9300Utilities.ET9300Project
       set;
     }
 
+    private static XmlSerializer InfoSerializer;
+
     /// <summary>
     /// A missing file gives null rather than an exception; FileShare.ReadWrite lets the file be
     /// read while another process has it open for writing.
@@ -96,7 +98,7 @@ namespace ET9300Utilities.ET9300Project
     {
       if (!File.Exists(file))
         return null;
-      XmlSerializer xSerializer = new XmlSerializer(typeof(UpdateInfo), typeof(UpdateInfo).GetNestedTypes());
+      XmlSerializer xSerializer = InfoSerializer ?? (InfoSerializer = new XmlSerializer(typeof(UpdateInfo), typeof(UpdateInfo).GetNestedTypes()));
       using (FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
       {
         using (TextReader reader = new StreamReader(stream))
@@ -108,7 +110,7 @@ namespace ET9300Utilities.ET9300Project
 
     public static UpdateInfo Load(XmlDocument xDoc)
     {
-      XmlSerializer xSerializer = new XmlSerializer(typeof(UpdateInfo), typeof(UpdateInfo).GetNestedTypes());
+      XmlSerializer xSerializer = InfoSerializer ?? (InfoSerializer = new XmlSerializer(typeof(UpdateInfo), typeof(UpdateInfo).GetNestedTypes()));
       using (TextReader reader = new StringReader(xDoc.OuterXml))
       {
         return xSerializer.Deserialize(reader) as UpdateInfo;
@@ -117,7 +119,7 @@ namespace ET9300Utilities.ET9300Project
 
     public void Save(string file)
     {
-      XmlSerializer xSerializer = new XmlSerializer(typeof(UpdateInfo), typeof(UpdateInfo).GetNestedTypes());
+      XmlSerializer xSerializer = InfoSerializer ?? (InfoSerializer = new XmlSerializer(typeof(UpdateInfo), typeof(UpdateInfo).GetNestedTypes()));
       // FileMode.Create truncates any existing file, so a failed serialization leaves a partial
       // file behind.
       using (FileStream stream = new FileStream(file, FileMode.Create, FileAccess.Write))

@@ -236,9 +236,9 @@ namespace ET9300Utilities.ApplicationHandler
                     break;
             }
 
-            // A negative bit length, such as the -1 for an open length, ends up as a negative
-            // count and is rejected.
-            if (num < 0)
+            // A negative bit length, such as the -1 for an open length, is rejected for the
+            // types that count elements.
+            if (num < 0 || (num == 0 && ei.Bitlength < 0))
             {
                 throw new Exception("Array length not specified.");
             }

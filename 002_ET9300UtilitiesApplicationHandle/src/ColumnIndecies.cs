@@ -33,7 +33,7 @@ namespace ET9300Utilities.ApplicationHandler
             {
                 // Matching is by exact, upper-cased cell text, so surrounding spaces or other
                 // spellings are not recognised.
-                switch (dr[n].ToUpper())
+                switch (dr[n]?.ToUpper())
                 {
                     case "INDEX":
                         _ColumnIndices[(int)ColumnType.INDEX] = n;

@@ -84,7 +84,7 @@ namespace ET9300Utilities.ApplicationHandler
             get
             {
                 // A first cell starting with "//" marks the row as commented out.
-                if (_Cells == null || _Cells.Length == 0 || _Cells[0].StartsWith("//"))
+                if (_Cells == null || _Cells.Length == 0 || (_Cells[0] != null && _Cells[0].StartsWith("//")))
                 {
                     return true;
                 }

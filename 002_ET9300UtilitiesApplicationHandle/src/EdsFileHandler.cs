@@ -17,7 +17,7 @@ namespace ET9300Utilities.ApplicationHandler
 			if(!File.Exists(file))
 				throw new ArgumentException("'file' ("+file+") shall reference an existing file.");
 			
-			if(Path.GetExtension(file) != ".eds")
+			if(!string.Equals(Path.GetExtension(file), ".eds", StringComparison.OrdinalIgnoreCase))
 				throw new ArgumentException("'file'("+file+") shall reference an *.eds file.");
 
 			ObjectInfoCollection oic = new ObjectInfoCollection();
@@ -79,7 +79,9 @@ namespace ET9300Utilities.ApplicationHandler
 				throw new ArgumentException("'curline' shall reference a valid line with the eds file");
 			
 			ObjectInfo oi = new ObjectInfo();
-			EntryInfo entryInfo = null;
+			// An object is a VAR until its ObjectType says otherwise, so its keys may come in any
+			// order.
+			EntryInfo entryInfo = new EntryInfo(oi);
 			string tmpDt = null;
 			string tmpAccess = null;
 			
@@ -107,10 +109,13 @@ namespace ET9300Utilities.ApplicationHandler
 				{
 					// 7 = VAR -> rest of the data describes the specified variable
 					if(!edsLines[i].EndsWith("0x7"))
+					{
+						entryInfo = null;
 						break;
+					}
 					
 					
-					entryInfo = new EntryInfo(oi);
+					entryInfo = entryInfo ?? new EntryInfo(oi);
 					
 					// add data type if defined
 					if(tmpDt != null)
@@ -132,7 +137,7 @@ namespace ET9300Utilities.ApplicationHandler
 						}
 						catch (Exception ex)
 						{
-							throw new Exception(ex.Message +" (Line"+i.ToString()+")");
+							throw new Exception(ex.Message +" (Line"+(i+1).ToString()+")");
 						}
 						
 						tmpAccess = null;
@@ -145,8 +150,7 @@ namespace ET9300Utilities.ApplicationHandler
 				{
 					if(entryInfo == null)
 					{
-						// The held value is always parsed as hex, so a decimal "DataType=7" held
-						// here is read as 0x7, and "DataType=10" as 0x10.
+						// The held value is parsed as hex when ObjectType comes.
 						tmpDt = edsLines[i].Replace("DataType=0x", "");
 					}
 					else
@@ -213,7 +217,7 @@ namespace ET9300Utilities.ApplicationHandler
 						}
 						catch (Exception ex)
 						{
-							throw new Exception(ex.Message +" (Line"+i.ToString()+")");
+							throw new Exception(ex.Message +" (Line"+(i+1).ToString()+")");
 						}
 					}
 					continue;
@@ -223,9 +227,8 @@ namespace ET9300Utilities.ApplicationHandler
 				{
 					if(entryInfo == null)
 					{
-						// Unlike DataType and AccessType, PDOMapping is not held back and fails
-						// when it comes before ObjectType.
-						throw new Exception("PDOMapping was set before Object Type was specified (Line "+i.ToString()+")");
+						// Only an entry that is not there fails here.
+						throw new Exception("PDOMapping was set before Object Type was specified (Line "+(i+1).ToString()+")");
 					}
 					// rpdo and tpdo mapping
 					entryInfo.Flags &= ~(EntryFlags.mapRxPDO|EntryFlags.mapTxPDO);
@@ -246,9 +249,6 @@ namespace ET9300Utilities.ApplicationHandler
 						// value is converted with DataTypeId, so DataType has to come first.
 						if(value == "0")
 						{
-							// Default, low and high limits reach entryInfo without a null check,
-							// so in an object that is not VAR these keys throw
-							// NullReferenceException.
 							entryInfo.DefaultData = "00";
 						}
 						else
@@ -318,7 +318,7 @@ namespace ET9300Utilities.ApplicationHandler
 				}
 				
 				// all other
-				OnNewMessage("Not supported Information (line "+i.ToString()+") : '"+edsLines[i]+"'.");
+				OnNewMessage("Not supported Information (line "+(i+1).ToString()+") : '"+edsLines[i]+"'.");
 				
 			}
 			
@@ -429,7 +429,7 @@ namespace ET9300Utilities.ApplicationHandler
 					}
 					catch (Exception ex)
 					{
-						throw new Exception(ex.Message +" (Line"+i.ToString()+")");
+						throw new Exception(ex.Message +" (Line"+(i+1).ToString()+")");
 					}
 					continue;
 				}
@@ -519,7 +519,7 @@ namespace ET9300Utilities.ApplicationHandler
 				}
 				
 				// all other
-				OnNewMessage("Not supported Information (line "+i.ToString()+") : '"+edsLines[i]+"'.");
+				OnNewMessage("Not supported Information (line "+(i+1).ToString()+") : '"+edsLines[i]+"'.");
 				
 			}
 			

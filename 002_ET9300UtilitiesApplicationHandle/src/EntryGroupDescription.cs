@@ -74,7 +74,7 @@ namespace ET9300Utilities.ApplicationHandler
 			{					
 				ModuleInc = 1;
 				
-				SiCell = SiCell.Substring(SiCell.IndexOf("+")+1); // more general
+				SiCell = SiCell.Substring(SiCell.IndexOf("+")+1).Replace("0xnn+", "").Replace("n+", ""); // more general
 			}
 			else if(SiCell.Contains("n"))
 			{

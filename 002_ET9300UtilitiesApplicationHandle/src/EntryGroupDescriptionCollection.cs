@@ -7,7 +7,8 @@ namespace ET9300Utilities.ApplicationHandler
 	{
 		
 		/// <summary>
-		/// Raised after every insert or remove, so a listener sees the collection after the change.
+		/// Raised after every insert, remove, replace or clear, so a listener sees the collection
+		/// after the change.
 		/// </summary>
 		public event EntryGroupCollectionChanged OnEntryGroupChanged;
 		
@@ -27,6 +28,22 @@ namespace ET9300Utilities.ApplicationHandler
 			if(OnEntryGroupChanged != null)
 				OnEntryGroupChanged();
 			
+		}
+		
+		protected override void SetItem(int index, EntryGroupDescription item)
+		{
+			base.SetItem(index, item);
+			
+			if(OnEntryGroupChanged != null)
+				OnEntryGroupChanged();
+		}
+		
+		protected override void ClearItems()
+		{
+			base.ClearItems();
+			
+			if(OnEntryGroupChanged != null)
+				OnEntryGroupChanged();
 		}
 		
 		/// <summary>

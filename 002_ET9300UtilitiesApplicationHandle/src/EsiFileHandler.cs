@@ -278,9 +278,8 @@ namespace ET9300Utilities.ApplicationHandler
 
         public override int GetHashCode()
         {
-            // Packs the object index above the subindex. For example, index 0x1018 with subindex 2
-            // gives 0x101802. This throws if Object is null.
-            return (this.Object.Index << 8) | this._Subindex;
+            // Hashes the name and subindex that Equals compares, whatever the object.
+            return (this.Name, this._Subindex).GetHashCode();
         }
 
         /// <summary>
@@ -408,7 +407,7 @@ namespace ET9300Utilities.ApplicationHandler
                 // "0xnn" gives an empty remainder and an increment of 0.
                 if (str.StartsWith("0xnn") || str.StartsWith("n"))
                 {
-                    str = str.Replace("0xnn+", "").Replace("n+", "");
+                    str = str.Replace("0xnn+", "").Replace("n+", "").Replace("0xnn", "").Replace("n", "");
                     ushort ushortval = 0;
                     if (!string.IsNullOrEmpty(str) && !ushort.TryParse(str, out ushortval))
                     {
@@ -837,8 +836,9 @@ namespace ET9300Utilities.ApplicationHandler
             // Backing fields are set directly, bypassing the setters. This skips the subindex
             // range check, avoids recomputing flags in the Bitlength setter and avoids re-parsing
             // the comment. The copied conditions and TestFlags are taken as they are.
-            EntryInfo ei = new EntryInfo(Object)
+            EntryInfo ei = new EntryInfo()
             {
+                Object = this.Object,
                 _Subindex = this._Subindex,
                 _Name = this._Name,
                 _Bitlength = this._Bitlength,
@@ -853,7 +853,8 @@ namespace ET9300Utilities.ApplicationHandler
                 ModuleInc = this.ModuleInc,
                 MandatoryCondition = this.MandatoryCondition,
                 RecommendCondition = this.RecommendCondition,
-                TestFlags = this.TestFlags
+                TestFlags = this.TestFlags,
+                InternalComment = this.InternalComment
             };
             if (this.AlternativeNames != null)
             {

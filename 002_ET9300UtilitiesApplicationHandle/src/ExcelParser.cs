@@ -287,9 +287,10 @@ namespace ET9300Utilities.ApplicationHandler
             {
                 throw new Exception("Failed to create the temporary excel file '" + template + "'.");
             }
+            Process excel = null;
             try
             {
-                Process.Start(template);
+                excel = Process.Start(template);
             }
             catch
             {
@@ -297,6 +298,9 @@ namespace ET9300Utilities.ApplicationHandler
             }
             try
             {
+                // The spreadsheet program reads the template until it is closed.
+                if (excel != null)
+                    excel.WaitForExit();
                 if (File.Exists(template))
                     File.Delete(template);
             }
@@ -317,8 +321,8 @@ namespace ET9300Utilities.ApplicationHandler
             {
                 // The file is reopened only when a different path is given or no workbook is open.
                 // An empty path reuses the current workbook.
-                if(OdFile != odFile || _Workbook == null)
-                    Open(odFile);
+                if((OdFile != odFile || _Workbook == null) && !Open(odFile))
+                    return null;
             }
 
 
@@ -529,6 +533,8 @@ namespace ET9300Utilities.ApplicationHandler
                 idxWs++;
 
                 ProfileRangeCollection ranges = GetProfileRanges(wsh);
+                if (ranges == null)
+                    continue;
 
                 for (int i = 0; i < ranges.Count; i++)
                 {

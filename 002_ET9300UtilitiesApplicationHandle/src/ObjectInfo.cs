@@ -1295,10 +1295,10 @@ namespace ET9300Utilities.ApplicationHandler
                 xRecSi0Node.AppendChild(xFlags);
             if (enhancedInformation)
             {
-                // Only a real sub index 0 entry can add a Category. Entries is not empty here,
-                // because the callers have already accessed it.
-                var entry = Entries.First();
-                if (entry.Subindex == 0)
+                // Only a real sub index 0 entry can add a Category; an array without elements
+                // has none.
+                var entry = Entries.FirstOrDefault();
+                if (entry != null && entry.Subindex == 0)
                 {
                     if (entry.Required != EntryRequired.None && entry.Required != EntryRequired.r)
                     {
@@ -1676,10 +1676,10 @@ namespace ET9300Utilities.ApplicationHandler
                         {
                             XmlNode xInfoNode = xInfo.AppendChild(xParentDoc.CreateElement("DefaultData"));
                             string sData = subIdx.DefaultData.ToString();
-                            // The default pads on the left, while the minimum and maximum above
-                            // pad on the right.
+                            // The default pads on the right, as the minimum and maximum above, since
+                            // its lowest byte comes first.
                             if (subIdx.Bitlength > 8)
-                                sData = sData.PadLeft(subIdx.Bitlength / 4, '0');
+                                sData = sData.PadRight(subIdx.Bitlength / 4, '0');
 
                             if (sData.Length % 2 > 0)
                                 xInfoNode.InnerText = "0" + sData.ToUpper();

@@ -103,8 +103,8 @@ namespace ET9300Utilities.ApplicationHandler
 
 					if (IndexString.Contains('n'))
 					{
-						// For the stop, "x" digits become F while "n" digits stay 0.
-						retVal.Stop = ushort.Parse(IndexString.Substring(2).Replace("n", "0").Replace("x", "F"), NumberStyles.AllowHexSpecifier);
+						// For the stop, "n" and "x" digits become F.
+						retVal.Stop = ushort.Parse(IndexString.Substring(2).Replace("n", "F").Replace("x", "F"), NumberStyles.AllowHexSpecifier);
 					}
 					else
 					{

@@ -305,7 +305,8 @@ namespace ET9300Utilities.ApplicationHandler
 
                 // make sure the referring entry is not overridden when the next max
                 // entries exceeds
-                ushort lastEntryIdxForRestore = (ushort)(lastMapIdx - 1);
+                ushort lastEntryIdxForRestore = (ushort)lastMapIdx;
+                uint bitCounterForRestore = bitCounter;
 
                 // next ref entry
                 EntryInfo nextEntry = new EntryInfo(oi);
@@ -413,6 +414,7 @@ namespace ET9300Utilities.ApplicationHandler
                         // Entries are removed back to the position saved before this source entry
                         // was written.
                         lastMapIdx = lastEntryIdxForRestore;
+                        bitCounter = bitCounterForRestore;
                         while (lastEntryIdxForRestore < oi.Entries.Count)
                         {
                             oi.Entries.RemoveAt(oi.Entries.Count - 1);

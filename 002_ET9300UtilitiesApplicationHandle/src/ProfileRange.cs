@@ -299,12 +299,11 @@ namespace ET9300Utilities.ApplicationHandler
         }
 
         /// <summary>
-        /// This is the reference hash, so two ranges that compare equal can still hash differently.
-        /// Hashed collections will not treat them as the same key.
+        /// Hashes the name and profiles that Equals compares, so equal ranges hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (Name?.Trim(), DeviceProfile, ModuleProfile, ModuleSubProfile).GetHashCode();
         }
     }
 }

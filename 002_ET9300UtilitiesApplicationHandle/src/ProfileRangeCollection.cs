@@ -30,7 +30,7 @@ namespace ET9300Utilities.ApplicationHandler
                         var headerIndexes = dt[i].IndexColumns;
                         for (int j = 0; j < headerIndexes.Length; j++)
                         {
-                            int lastCol = dt.ColumnCount;
+                            int lastCol = dt.ColumnCount - 1;
                             if (j < (headerIndexes.Length - 1))
                             {
                                 lastCol = headerIndexes[j + 1] - 1;
@@ -110,7 +110,10 @@ namespace ET9300Utilities.ApplicationHandler
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            int hash = 17;
+            for (int i = 0; i < this.Count; i++)
+                hash = hash * 31 + this[i].GetHashCode();
+            return hash;
         }
     }
 }

@@ -278,7 +278,7 @@ namespace ET9300Utilities.ApplicationHandler
             {
                 ObjectInfo nObj = new ObjectInfo(SmAssignationObj3, "SyncManager 3 assignment", ObjectCode.Array);
                 nObj.AddEntry(new EntryInfo(nObj, 0, "UINT8",
-                    PdoAssignRequired ? EntryFlags.ReadOnly | EntryFlags.Mappable : EntryFlags.PreOP));
+                    PdoAssignRequired ? EntryFlags.PreOP : EntryFlags.ReadOnly | EntryFlags.Mappable));
                 ObjectDictionary.Add(nObj);
             }
             else if (AddSm2 && !ObjectDictionary.Contains(SmAssignationObj2)
@@ -286,7 +286,7 @@ namespace ET9300Utilities.ApplicationHandler
             {
                 ObjectInfo nObj = new ObjectInfo(SmAssignationObj2, "SyncManager 2 assignment", ObjectCode.Array);
                 nObj.AddEntry(new EntryInfo(nObj, 0, "UINT8",
-                    PdoAssignRequired ? EntryFlags.ReadOnly | EntryFlags.Mappable : EntryFlags.PreOP));
+                    PdoAssignRequired ? EntryFlags.PreOP : EntryFlags.ReadOnly | EntryFlags.Mappable));
                 ObjectDictionary.Add(nObj);
             }
 

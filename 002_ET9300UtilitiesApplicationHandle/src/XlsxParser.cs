@@ -58,7 +58,7 @@ namespace ET9300Utilities.ApplicationHandler
         private void ParseFile(string filePath, int worksheet)
         {
 			// These checks throw before the try block, so a missing file or a non-.xlsx extension
-			// reaches the caller instead of being swallowed.
+			// reaches the caller before anything is read.
 			if (!File.Exists(filePath))
 			{
 				throw new FileNotFoundException(string.Format("The file '{0}' does not exists", filePath));
@@ -113,21 +113,21 @@ namespace ET9300Utilities.ApplicationHandler
 							    int curRow = 1;
 							    if (totalRows > 0)
 							    {
-								    // Determine the number of Columns
-								    Row theBiggestRow = theRows.FirstOrDefault(x => x.Count() > Columns);
-								    // Repeats until no row has more cell elements than the current
-								    // maximum, so Columns ends up as the largest cell count of any
-								    // row.
+								    // Determine the number of Columns: a row reaches as far as the
+								    // column of its rightmost stored cell.
+								    Func<Row, int> width = x => x.Elements<Cell>().Select(cell => cell.CellReference.Value.TakeWhile(char.IsLetter).Aggregate(0, (n, ch) => n * 26 + char.ToUpper(ch) - 'A' + 1)).DefaultIfEmpty(0).Max();
+								    Row theBiggestRow = theRows.FirstOrDefault(x => width(x) > Columns);
+								    // Repeats until no row reaches further than the current
+								    // maximum, so Columns ends up as the widest row.
 								    do
 								    {
-									    Columns = theBiggestRow.Count();
-									    theBiggestRow = theRows.FirstOrDefault(x => x.Count() > Columns);
+									    Columns = width(theBiggestRow);
+									    theBiggestRow = theRows.FirstOrDefault(x => width(x) > Columns);
 								    } while (theBiggestRow != null);
 							    }
 
-							    // One more than the widest row, because stored cells need not
-							    // start at column A; for example, cells only in B and C give
-							    // Columns 3 (A..C).
+							    // One more than the widest row; for example, cells only in B and
+							    // C give Columns 4 (A..C and one spare empty column).
 							    Columns = Columns + 1; // specified in 1 origin system fot iterating with GetExcelColumnName
 
 							    // The column count includes the extra column added above.
@@ -180,6 +180,7 @@ namespace ET9300Utilities.ApplicationHandler
 			}
             catch
             {
+                throw;
             }
         }
 

@@ -188,6 +188,9 @@ public class SelectNetworkCardDialog : Form
             // Names are added in _NicList order. btn_Sure_Click relies on each combo index
             // equalling its _NicList index, so keep both lists in the same order.
             cmb_NetWorkCardList.DataSource = netWorkCardName;
+            // The combo starts on the preselected adapter, so confirming keeps it.
+            if (_SelectedNic != null)
+                cmb_NetWorkCardList.SelectedIndex = _NicList.IndexOf(_SelectedNic);
         }
 
         private void btn_Sure_Click(object sender, EventArgs e)

@@ -169,9 +169,8 @@ namespace ET9300Utilities.ET9300Project.Configuration
 
         public override int GetHashCode()
         {
-            // The hash stays per instance, so two equal links can hash differently; hash-based
-            // lookups will not match them by Identifier.
-            return base.GetHashCode();
+            // The hash comes from the Identifier, as equality does.
+            return Identifier == null ? 0 : Identifier.GetHashCode();
         }
     }
 

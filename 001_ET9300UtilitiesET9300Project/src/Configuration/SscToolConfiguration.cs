@@ -291,8 +291,7 @@ namespace ET9300Utilities.ET9300Project.Configuration
         }
 
         /// <summary>
-        /// Overwrites the file. Any serialization or IO error is swallowed, so the caller gets no
-        /// sign that saving failed.
+        /// Overwrites the file. A serialization or IO error is passed on to the caller.
         /// </summary>
         public void Save(string file)
         {
@@ -306,6 +305,7 @@ namespace ET9300Utilities.ET9300Project.Configuration
             }
             catch
             {
+                throw;
             }
             finally
             {
@@ -748,11 +748,11 @@ namespace ET9300Utilities.ET9300Project.Configuration
         /// <summary>
         /// Source files from the configuartion
         /// </summary>
-        /// <returns>An array of slave files. Null if no source file found</returns>
+        /// <returns>An array of slave files. Empty if no source file found</returns>
         public SlaveFile[] GetSlaveFiles()
         {
             List<SlaveFile> sourceFileList = new List<SlaveFile>();
-            foreach (var configfile in this.File)
+            foreach (var configfile in this.File ?? new List<FileType>())
             {
                 try
                 {
@@ -886,6 +886,7 @@ namespace ET9300Utilities.ET9300Project.Configuration
             #region Write ESI values to settings
 
             SlaveSetting[] newSettings = SlaveSetting.ParseESI(esiDoc);
+            if (this.Setting == null) { this.Setting = new List<SettingType>(); }
             // An explicit setting takes precedence over the ESI value; a conflict is logged, never
             // applied.
             foreach (var esiset in newSettings)
@@ -922,7 +923,7 @@ namespace ET9300Utilities.ET9300Project.Configuration
                             if (ipn == null || ipn.InnerText == "Outputs" || ipn.InnerText == "Inputs")
                             {
                                 device.InsertBefore(esiDoc.ImportNode(esiSmBoxOut.DocumentElement, true), device.ChildNodes[i]);
-                                device.InsertBefore(esiDoc.ImportNode(esiSmBoxIn.DocumentElement, true), device.ChildNodes[i]);
+                                device.InsertBefore(esiDoc.ImportNode(esiSmBoxIn.DocumentElement, true), device.ChildNodes[i + 1]);
                                 break;
                             }
                         }

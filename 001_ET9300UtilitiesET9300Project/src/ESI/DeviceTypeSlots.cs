@@ -285,13 +285,15 @@ namespace ET9300Utilities.ET9300Project.ESI
             }
         }
 
+        private static XmlSerializer SlotSerializer;
+
         public static DeviceTypeSlots CreateSlotElement(string xmlstring)
         {
             DeviceTypeSlots rxSlot = new DeviceTypeSlots();
 
             if (string.IsNullOrEmpty(xmlstring)) return null;
 
-            XmlSerializer rxSerializer = new XmlSerializer(typeof(DeviceTypeSlots), typeof(DeviceTypeSlots).GetNestedTypes());
+            XmlSerializer rxSerializer = SlotSerializer ?? (SlotSerializer = new XmlSerializer(typeof(DeviceTypeSlots), typeof(DeviceTypeSlots).GetNestedTypes()));
 
             using (TextReader documentReader = new StringReader(xmlstring))
             {

@@ -160,7 +160,7 @@ namespace ET9300Utilities.ET9300Project.ESI
                         {
                             continue;
                         }
-                        sb.AppendFormat("<Setting Name=\"{0}\" Value=\"{1}\"/>", setting.Name, setting.Value);
+                        sb.AppendFormat("<Setting Name=\"{0}\" Value=\"{1}\"/>", setting.Name, setting.Value.Replace("&", "&amp;"));
                     }
                 }
                 sb.Append("</Settings>");
@@ -175,7 +175,7 @@ namespace ET9300Utilities.ET9300Project.ESI
                 string filepath = Path.Combine(project.SourceCodeOutputDir,"TraceInfo.xml");
                 if (File.Exists(filepath))
                 {
-                    sb. AppendFormat("<TraceFile Path=\"{0}\"/>", filepath );
+                    sb. AppendFormat("<TraceFile Path=\"{0}\"/>", filepath.Replace("&", "&amp;") );
                 }
             }
             // The <SSC> wrapper is added only when at least one of the two blocks above wrote
@@ -1219,7 +1219,7 @@ namespace ET9300Utilities.ET9300Project.ESI
                     }
                     XmlNode moduleslistnode = doc.SelectSingleNode("/EtherCATInfo/Descriptions/Modules");
                     int outsm = appl.ObjectDictionary.Contains(0x1C12) ? 2 : 0;
-                    int insm = appl.ObjectDictionary.Contains(0x1C13) ? 3 : 0;
+                    int insm = appl.ObjectDictionary.Contains(0x1C13) ? 3 : 1;
                     foreach (ObjectInfoCollection od in appl.ModuleDictionaries)
                     {
                         moduleslistnode.AppendChild(doc.ImportNode(CreateModuleElement(od, outsm, insm), true));
@@ -1228,7 +1228,7 @@ namespace ET9300Utilities.ET9300Project.ESI
                 else
                 {
                     int outsm = appl.ObjectDictionary.Contains(0x1C12) ? 2 : 0;
-                    int insm = appl.ObjectDictionary.Contains(0x1C13) ? 3 : 0;
+                    int insm = appl.ObjectDictionary.Contains(0x1C13) ? 3 : 1;
                     uint modid;
                     List<uint> usedlist = new List<uint>();
                     for (int iidx = 0; iidx < modulenodes.Count; iidx++)
@@ -1671,11 +1671,11 @@ namespace ET9300Utilities.ET9300Project.ESI
                     }
                     else
                     {
-                        nodeonbehind = devChild.SelectSingleNode("VendorSpecific");
+                        nodeonbehind = deviceProfile.SelectSingleNode("VendorSpecific");
                     }
                     // The dictionary must come before DiagFile or DiagMessages when present.
-                    // Otherwise it is inserted before the VendorSpecific element found on the
-                    // device, and if that is not a child of the profile, InsertBefore throws.
+                    // Otherwise it is inserted before the profile's VendorSpecific element, or
+                    // appended.
                     XmlNode newNode = xEsiDoc.ImportNode(objectlist.CreateOfflineDictionary(false,false), true);
                     if (nodeonbehind == null)
                     {
@@ -2338,7 +2338,7 @@ namespace ET9300Utilities.ET9300Project.ESI
             XmlNode smNode = doc.CreateElement("Sm");
             XmlAttribute attr = doc.CreateAttribute("StartAddress");
             XmlText textNode =null;
-            if (DefaultPdSmAdressList!=null && DefaultPdSmAdressList.Count>=1)
+            if (DefaultPdSmAdressList!=null && DefaultPdSmAdressList.Count>=1 && DefaultPdSmAdressList[0]>=0)
             {
                 curaddress = (ushort)DefaultPdSmAdressList[0];
             }

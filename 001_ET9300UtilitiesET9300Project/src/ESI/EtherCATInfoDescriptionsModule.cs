@@ -78,13 +78,15 @@ namespace ET9300Utilities.ET9300Project.ESI
             return CreateModuleElement(xModule.OuterXml);
         }
 
+        private static XmlSerializer ModuleSerializer;
+
         public static EtherCATInfoDescriptionsModule CreateModuleElement(string xmlstring)
         {
             EtherCATInfoDescriptionsModule rxModule = new EtherCATInfoDescriptionsModule();
 
             if (string.IsNullOrEmpty(xmlstring)) return null;
 
-            XmlSerializer rxSerializer = new XmlSerializer(typeof(EtherCATInfoDescriptionsModule), typeof(EtherCATInfoDescriptionsModule).GetNestedTypes());
+            XmlSerializer rxSerializer = ModuleSerializer ?? (ModuleSerializer = new XmlSerializer(typeof(EtherCATInfoDescriptionsModule), typeof(EtherCATInfoDescriptionsModule).GetNestedTypes()));
 
             using (TextReader documentReader = new StringReader(xmlstring))
             {
