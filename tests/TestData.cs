@@ -22,7 +22,7 @@ namespace ET9300Utilities.Tests
         }
 
         /// <summary>
-        /// Writes an xlsx workbook: one sheet per entry, each row a '|' separated line (cells start at column A).
+        /// Writes an xlsx workbook: one sheet per entry, each row a '|' separated line (cells start at column A, empty cells are not stored).
         /// </summary>
         public static string WriteXlsx(string file, params KeyValuePair<string, string[]>[] sheets)
         {
@@ -42,6 +42,8 @@ namespace ET9300Utilities.Tests
                         string[] cells = line.Split('|');
                         for (int c = 0; c < cells.Length; c++)
                         {
+                            if (cells[c].Trim().Length == 0)
+                                continue;
                             row.Append(new Cell() { CellReference = ((char)('A' + c)).ToString() + r, DataType = CellValues.InlineString, InlineString = new InlineString(new Text(cells[c].Trim())) });
                         }
                         data.Append(row);

@@ -76,6 +76,13 @@ namespace ET9300Utilities.Tests.ApplicationHandler
 
             AssertDevice(app.ObjectDictionary);
             Assert.False(app.ContainsModules);
+
+            // a short default of a 16 bit sub item keeps its lowest byte first; an array without elements is written
+            app.ObjectDictionary[(ushort)0x6000].Entries[1].DefaultData = "01";
+            app.ObjectDictionary.Add(new ObjectInfo(0x2100, "Empty", ObjectCode.Array));
+            System.Xml.XmlNode dict = app.ObjectDictionary.CreateOfflineDictionary(false, true);
+            Assert.Equal("0100", dict.SelectSingleNode("//Object[Index='#x6000']/Info/SubItem[Name='Value']/Info/DefaultData").InnerText);
+            Assert.NotNull(dict.SelectSingleNode("//Object[Index='#x2100']"));
             Assert.Equal("dict", app.Copy().ObjectDictionary.Name);
         }
 
@@ -94,13 +101,16 @@ namespace ET9300Utilities.Tests.ApplicationHandler
             File.WriteAllLines(eds, new[] { "[1000]", "ParameterName=Device type", "ObjectType=0x7", "DataType=0x0007", "AccessType=ro", "DefaultValue=0x00001389", "",
                 "[2000]", "ParameterName=Params", "ObjectType=0x9", "", "[2000sub1]", "ParameterName=Gain", "ObjectType=0x7", "DataType=0x0006", "AccessType=rw", "DefaultValue=0x1234", "",
                 "[2000sub2]", "ParameterName=Real", "ObjectType=0x7", "DataType=0x0008", "DefaultValue=1.5", "", "[2000sub3]", "ParameterName=Small", "ObjectType=0x7", "DataType=0x0002", "DefaultValue=-1", "",
-                "[2000sub4]", "ParameterName=Bytes", "ObjectType=0x7", "DataType=0x000A", "DefaultValue=0x0102", "" });
+                "[2000sub4]", "ParameterName=Bytes", "ObjectType=0x7", "DataType=0x000A", "DefaultValue=0x0102", "",
+                "[3000]", "ParameterName=No type", "DataType=0x0006", "DefaultValue=0x10", "" });
             od = ObjectInfoCollection.Parse(eds);
             Assert.Equal("app", od.Name);
             Assert.Equal("89130000", od[(ushort)0x1000].Entries[0].DefaultData);
             Assert.Equal(new[] { "3412", "0000C03F", "FF", "0102" }, od[(ushort)0x2000].Entries.Select(x => x.DefaultData).ToArray());
             Assert.Equal(EntryFlags.rw, od[(ushort)0x2000].Entries[1].Flags);
             Assert.Equal("Gain", od[(ushort)0x2000].Entries[1].Name);
+            // an object without ObjectType is a variable
+            Assert.Equal("1000", od[(ushort)0x3000].Entries[0].DefaultData);
 
             string tmc = Path.Combine(dir, "app.tmc");
             File.WriteAllText(tmc, "<TcModuleClass><DataTypes><DataType><Name>DT0800EN02</Name><BaseType>USINT</BaseType><BitSize>2</BitSize>" +

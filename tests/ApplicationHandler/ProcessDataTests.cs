@@ -58,6 +58,22 @@ namespace ET9300Utilities.Tests.ApplicationHandler
         }
 
         [Fact]
+        public void AnEntryThatDoesNotFitKeepsTheMappingBeforeIt()
+        {
+            string csv = Path.Combine(TestData.NewFolder(), "Full.csv");
+            File.WriteAllLines(csv, new[] { "Device Profile;5001;Full", "Index;SI;DataType;Name;Access;RX/TX;Default", "0x6000;;;Inputs", ";1..252;UINT8;;ro;TX;",
+                ";253;STRING(90);Text;ro;TX;", ";254;UINT8;Last;ro;TX;" });
+            var app = new SlaveApplication(new ListLogger(), csv);
+            var logger = new ListLogger();
+
+            app.AutoCreatePdoMappingObjects(logger, false);
+
+            Assert.Contains(logger.Errors, x => x.Contains("0x6000.253"));
+            ObjectInfo mapping = app.ObjectDictionary[(ushort)0x1A00];
+            Assert.Equal(new[] { "08FC0060", "08FE0060" }, mapping.Entries.Where(x => x.Subindex >= 252).Select(x => x.DefaultData).ToArray());
+        }
+
+        [Fact]
         public void KeepsMappingObjectsThatAreAlreadyDefined()
         {
             SlaveApplication app = ImportModularDevice();

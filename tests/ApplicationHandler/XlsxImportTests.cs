@@ -28,7 +28,14 @@ namespace ET9300Utilities.Tests.ApplicationHandler
                     "Device Profile|5001|IO Module",
                     "Module Ident|0x00000011",
                     Header,
-                    "0x6000|0|UINT8|Input|ro|TX|"));
+                    "0x6000|n|UINT8|Input|ro|TX|",
+                    "0x6010|||Channels",
+                    "|n+1..n+3|UINT8||ro|TX|"),
+                TestData.Sheet("Sparse",
+                    "Device Profile|5001|Sparse Module",
+                    "Module Ident|0x00000012",
+                    "Index||SI|DataType|Name|Access|RX/TX||Default",
+                    "0x6000||0|UINT16|Value|ro|TX||0x1234"));
         }
 
         [Fact]
@@ -65,10 +72,17 @@ namespace ET9300Utilities.Tests.ApplicationHandler
             Assert.All(settings.Entries, x => Assert.Equal("000A", x.DefaultData));
 
             Assert.True(app.ContainsModules);
-            ObjectInfoCollection module = app.ModuleDictionaries.Single();
-            Assert.Equal(0x11u, module.ModuleIdent);
+            ObjectInfoCollection module = app.ModuleDictionaries[0x11];
             Assert.Equal("IO Module", module.Name);
             Assert.Equal(BaseDataTypeHandler.GetDataTypeID("UINT8"), module[(ushort)0x6000].Entries[0].DataTypeId);
+            Assert.Equal(new ushort[] { 1, 2, 3 }, module[(ushort)0x6010].Entries.Select(x => x.Subindex).ToArray());
+            // a value in a column beyond the number of stored cells is read
+            Assert.Equal("3412", app.ModuleDictionaries[0x12][(ushort)0x6000].Entries[0].DefaultData);
+
+            // equal ranges hash alike
+            ProfileRangeCollection ranges = ProfileRangeCollection.Parse(file);
+            Assert.Equal(ranges[0].GetHashCode(), ProfileRangeCollection.Parse(file)[0].GetHashCode());
+            Assert.Equal(0x60F0, ObjectRange.Parse("0x60n0", "Inputs").Stop);
         }
 
         [Fact]

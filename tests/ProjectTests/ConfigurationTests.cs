@@ -55,6 +55,7 @@ namespace ET9300Utilities.Tests.ProjectTests
             ConfigurationType cfg = SscToolConfiguration.Load(header).Configurations.Single();
             Assert.True(project.ApplyConfiguration(cfg, false, false));
             Assert.Equal("HeaderDevice", project.SlaveSettings["DEVICE_NAME"].Value);
+            Assert.Empty(cfg.GetSlaveFiles());
 
             // a 5.11 configuration runs both migration steps, each text on its own line
             string file = Path.Combine(dir, "Old.xml");
@@ -68,6 +69,17 @@ namespace ET9300Utilities.Tests.ProjectTests
             trace.Flush();
             Assert.True(applied);
             Assert.Contains("5.11 -> 5.12" + System.Environment.NewLine + "first" + System.Environment.NewLine + "5.12 -> 5.13", log.ToString());
+
+            // a 5.12 project takes the first step of the chain alone
+            File.WriteAllText(projectFile, File.ReadAllText(projectFile).Replace("SSCVersion=\"5.13\"", "SSCVersion=\"5.12\""));
+            log.GetStringBuilder().Clear();
+            System.Diagnostics.Trace.Listeners.Add(trace);
+            applied = new SlaveProject(dir).ApplyConfiguration(SscToolConfiguration.Load(file).Configurations.Single(), false, false);
+            System.Diagnostics.Trace.Listeners.Remove(trace);
+            trace.Flush();
+            Assert.True(applied);
+            Assert.Contains("5.11 -> 5.12", log.ToString());
+            Assert.DoesNotContain("5.12 -> 5.13", log.ToString());
         }
 
         [Fact]
@@ -81,6 +93,7 @@ namespace ET9300Utilities.Tests.ProjectTests
 
             string file = Path.Combine(dir, "Export.xml");
             new SscToolConfiguration(esp).Save(file);
+            Assert.ThrowsAny<IOException>(() => new SscToolConfiguration(esp).Save(Path.Combine(dir, "missing", "Export.xml")));
             SscToolConfiguration loaded = SscToolConfiguration.Load(file);
 
             ConfigurationType cfg = loaded.Configurations.Single();

@@ -10,7 +10,8 @@ namespace ET9300Utilities.Tests.ProjectTests
 {
     public class GenerationTests
     {
-        private const string MainC = "<File Name=\"main.c\" Type=\"source\">\n#if FOE_SUPPORTED\nint foe = 1;\n#else\nint foe = 0;\n#endif\n#ifndef FOE_SUPPORTED\nint nofoe;\n#endif\n/*CODE_INSERT_START (DEVICE_NAME)*/\nold\n/*CODE_INSERT_END*/\n</File>";
+        private const string MainC = "<File Name=\"main.c\" Type=\"source\">\n#if FOE_SUPPORTED\nint foe = 1;\n#else\nint foe = 0;\n#endif\n#ifndef FOE_SUPPORTED\nint nofoe;\n#endif\n/*CODE_INSERT_START (DEVICE_NAME)*/\nold\n/*CODE_INSERT_END*/\n" +
+            "end */ int cmt; /* more */\n#if AOE_SUPPORTED ||FOE_SUPPORTED\nint either;\n#endif\n#if AOE_SUPPORTED\nint aoe;\n#elif UNKNOWN_DEFINE\nint unknown;\n#endif\n</File>";
 
         private static SlaveProject CreateProjectWithApplication(string dir)
         {
@@ -88,6 +89,36 @@ namespace ET9300Utilities.Tests.ProjectTests
         }
 
         [Fact]
+        public void ReadOnlySettingKeepsItsConditionalDefaults()
+        {
+            string dir = TestData.NewFolder();
+            string file = ProjectData.WriteConfiguration(dir, MainC, "", new[] { "VENDOR_NAME", "string(32)", "Vendor &amp; Co", "SLAVE_INFORMATION" });
+            File.WriteAllText(file, File.ReadAllText(file).Replace("</Settings>", "<Setting CodeDefine=\"EXTRA_SIZE\" ValueType=\"uint16\" FileArea=\"MAILBOX\"><DefaultValues>" +
+                "<Value Expression=\"COE_SUPPORTED\" Value=\"0x0005\"/><Value Expression=\"EOE_SUPPORTED\" Value=\"0x0006\"/></DefaultValues><Flags ReadOnly=\"true\"/>extra</Setting>" +
+                "<Setting CodeDefine=\"ADDITIONAL_INFO_ADD_CODE_CONFIG_TO_ESI\" ValueType=\"bool\" Value=\"1\"/></Settings>"));
+            var project = new SlaveProject(dir);
+            string src = Path.Combine(dir, "src");
+            project.CreateNewSourceFiles(src);
+            Assert.Matches(@"#define EXTRA_SIZE\s+0x0005", File.ReadAllText(Path.Combine(src, "ecat_def.h")));
+
+            // the conditional defaults are kept as conditions
+            string esp = Path.Combine(dir, "Extra.esp");
+            project.Save(esp);
+            var doc = new XmlDocument();
+            using (var gz = new System.IO.Compression.GZipStream(File.OpenRead(esp), System.IO.Compression.CompressionMode.Decompress))
+                doc.Load(gz);
+            XmlNode defaults = doc.SelectSingleNode("//Setting[@CodeDefine='EXTRA_SIZE']/DefaultValues");
+            Assert.Null(defaults.Attributes["default"]);
+            Assert.Equal(2, defaults.SelectNodes("Value").Count);
+
+            // a value with an ampersand reaches the device description
+            string esi = Path.Combine(dir, "esi.xml");
+            project.CreateDeviceDescription(esi);
+            doc.Load(esi);
+            Assert.Equal("Vendor & Co", doc.SelectSingleNode("//SSC/Settings/Setting[@Name='VENDOR_NAME']/@Value").Value);
+        }
+
+        [Fact]
         public void GeneratesSourceFilesAndDeviceDescription()
         {
             string dir = TestData.NewFolder();
@@ -101,6 +132,13 @@ namespace ET9300Utilities.Tests.ProjectTests
             Assert.DoesNotContain("foe = 0", main);
             Assert.Contains("#ifndef FOE_SUPPORTED\nint nofoe;\n#endif", main.Replace("\r\n", "\n"));
             Assert.Contains("MyApp", main);
+            // a comment that ends and opens on one line, an or without space, an unknown #elif that leaves the project's file as it is
+            Assert.Contains("end */ int cmt; /* more */", main);
+            Assert.Contains("int either;", main);
+            Assert.DoesNotContain("||FOE", main);
+            Assert.Contains("#elif UNKNOWN_DEFINE", (string[])project.SlaveFiles["main.c"].Content);
+            project.CreateNewSourceFiles(src);
+            Assert.Equal(main, File.ReadAllText(Path.Combine(src, "main.c")));
             string ecatDef = File.ReadAllText(Path.Combine(src, "ecat_def.h"));
             Assert.Contains("#define SSC_VERSION_MINOR 13", ecatDef);
             Assert.Contains("#define VENDOR_ID                                 0x00000009", ecatDef);

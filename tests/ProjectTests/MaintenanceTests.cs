@@ -18,7 +18,8 @@ namespace ET9300Utilities.Tests.ProjectTests
             string dir = TestData.NewFolder();
             // the second hunk starts beyond the original length, after the lines the first one adds
             string patch = "<File Name=\"fix.patch\" Type=\"patch\">--- main.c\n+++ main.c\n@@ -8,2 +8,4 @@\n */\n+/*a*/\n+/*b*/\n int main(void){return 0;}\n@@ -9,1 +11,2 @@\n int main(void){return 0;}\n+/*patched*/</File>";
-            string conflicts = "<SettingConflicts><SettingConflict Define=\"FOE_SUPPORTED\" LinkedExpression=\"&amp;&amp; !MAILBOX_SUPPORTED\" Type=\"error\">FoE needs a mailbox</SettingConflict></SettingConflicts>";
+            string conflicts = "<SettingConflicts><SettingConflict Define=\"FOE_SUPPORTED\" LinkedExpression=\"&amp;&amp; !MAILBOX_SUPPORTED\" Type=\"error\">FoE needs a mailbox</SettingConflict>" +
+                "<SettingConflict Define=\"EOE_SUPPORTED\" LinkedExpression=\"||AOE_SUPPORTED\" Type=\"info\">EoE or AoE</SettingConflict></SettingConflicts>";
             ProjectData.WriteConfiguration(dir, MainC + patch, conflicts);
             var project = new SlaveProject(dir);
 
@@ -40,11 +41,16 @@ namespace ET9300Utilities.Tests.ProjectTests
             trace.Flush();
             Assert.Contains("Failed to patch file \"main.c\": The expected equal line '*/'", listener.ToString());
 
-            SettingsConflict conflict = project.Conflicts.Single();
+            SettingsConflict conflict = project.Conflicts[0];
             Assert.False(conflict.Active);
             project.SlaveSettings["MAILBOX_SUPPORTED"].Value = "0";
             Assert.True(conflict.Active);
             Assert.Equal(ConflictType.Error, conflict.InfoType);
+
+            // a define right after an or is linked too
+            Assert.False(project.Conflicts[1].Active);
+            project.SlaveSettings["AOE_SUPPORTED"].Value = "1";
+            Assert.True(project.Conflicts[1].Active);
         }
 
         [Fact]
@@ -82,6 +88,16 @@ namespace ET9300Utilities.Tests.ProjectTests
             logs.Sort(new SlaveFileChangeLogComparer("FileVersion", SortOrder.ascending));
             Assert.Equal(new[] { "MAIN2", "MAIN1" }, logs.Select(x => x.CodeMarkup).ToArray());
             Assert.Equal("first change ; continued", logs[1].Description.Trim());
+
+            // a copy has its own change log, and a file of the same name replaces the held one only when asked
+            SlaveFile copy = file.Copy();
+            copy.Dispose();
+            Assert.Equal(2, file.HistoryLog.Count);
+            Assert.All(file.HistoryLog, x => Assert.Same(file, x.File));
+            project.SlaveFiles.Add(file.Copy(), false);
+            Assert.Same(file, project.SlaveFiles["main.c"]);
+            project.SlaveFiles.Add(copy, true);
+            Assert.Same(copy, project.SlaveFiles["main.c"]);
         }
 
         [Fact]
@@ -127,6 +143,9 @@ namespace ET9300Utilities.Tests.ProjectTests
             File.WriteAllLines(csv, new[] { "Device Profile;5001;MyApp", "Index;SI;DataType;Name;Access;RX/TX;Default", "0x6000;0;UINT32;Status;ro;TX;0x0000" });
             var app = new ET9300Utilities.ApplicationHandler.SlaveApplication(new ListLogger(), csv);
             app.AutoCreatePdoMappingObjects(null, false);
+            doc.Load(esi);
+            doc.SelectSingleNode("//Device").AppendChild(doc.CreateElement("VendorSpecific"));
+            doc.Save(esi);
             EsiGenerator.UpdateEsiFile(esi, 1, app);
             doc.Load(esi);
             Assert.Equal("#x6000", doc.SelectSingleNode("//Device/TxPdo/Entry/Index").InnerText);
@@ -145,10 +164,15 @@ namespace ET9300Utilities.Tests.ProjectTests
             ProjectData.WriteConfiguration(dir, MainC, "<ESI Path=\"" + device + "\" Userspecific=\"true\"><Value><AttributeNode GeeHw=\"[Key:DEVICE_HW_VERSION]-[Key:DEVICE_SW_VERSION]\" GeeSecond=\"second\" GeeThird=\"third\"/></Value></ESI>" +
                 "<ESI Path=\"" + device + "/Info\" Userspecific=\"true\"><Value><Electrical><EBusCurrent>120</EBusCurrent></Electrical></Value></ESI>" +
                 "<ESI Path=\"/EtherCATInfo/Vendor\" Userspecific=\"true\"><Value><URL>http://vendor.example</URL></Value></ESI>" +
-                "<ESI Path=\"" + device + "/Mailbox/CoE\" Userspecific=\"true\"><Value><AttributeNode GeeFlag=\"1\"/></Value></ESI>",
+                "<ESI Path=\"" + device + "/Mailbox/CoE\" Userspecific=\"true\"><Value><AttributeNode GeeFlag=\"1\"/></Value></ESI>" +
+                "<ESI Path=\"" + device.Substring(1) + "/Profile/Dictionary/DataTypes\" Userspecific=\"true\"><Value><DataType><Name>DT1018</Name><BitSize>144</BitSize></DataType></Value></ESI>" +
+                "<ESI Path=\"" + device.Substring(1) + "/Profile/Dictionary/Objects\" Userspecific=\"true\"><Value><Object><Index>#x1018</Index><Name>User identity</Name><Type>DT1018</Type><BitSize>144</BitSize></Object></Value></ESI>" +
+                "<ESI Path=\"/EtherCATInfo/Vendor\" Userspecific=\"true\"><!--no values--></ESI>",
                 new[] { "DEVICE_HW_VERSION", "string(8)", "2.1", "SLAVE_INFORMATION" }, new[] { "DEVICE_SW_VERSION", "string(8)", "3.4", "SLAVE_INFORMATION" });
             string esi = Path.Combine(dir, "dev.xml");
-            new SlaveProject(dir).CreateDeviceDescription(esi);
+            var project = new SlaveProject(dir);
+            project.CreateDeviceDescription(esi);
+            project.Save(Path.Combine(dir, "Fragments.esp"));
 
             var doc = new XmlDocument();
             doc.Load(esi);
@@ -157,6 +181,9 @@ namespace ET9300Utilities.Tests.ProjectTests
             Assert.Equal("120", dev.SelectSingleNode("Info/Electrical/EBusCurrent")?.InnerText);
             Assert.Equal("http://vendor.example", doc.SelectSingleNode("/EtherCATInfo/Vendor/URL")?.InnerText);
             Assert.Equal("1", dev.SelectSingleNode("Mailbox/CoE/@GeeFlag")?.Value);
+            // a user data type or object (on a relative path) replaces the generated one of the same name or index
+            Assert.Single(dev.SelectNodes("Profile/Dictionary/DataTypes/DataType[Name='DT1018']").Cast<XmlNode>());
+            Assert.Equal(new[] { "User identity" }, dev.SelectNodes("Profile/Dictionary/Objects/Object[Index='#x1018']/Name").Cast<XmlNode>().Select(x => x.InnerText).ToArray());
 
             // an application with a module adds the Modules the ESI lacks
             string app = Path.Combine(dir, "Pump.xml");

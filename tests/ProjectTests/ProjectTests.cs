@@ -28,6 +28,7 @@ namespace ET9300Utilities.Tests.ProjectTests
             var reopened = new SlaveProject(esp);
             Assert.Equal("Renamed", reopened.SlaveSettings["DEVICE_NAME"].Value);
             Assert.Equal(project.SlaveFiles["main.c"].Content, reopened.SlaveFiles["main.c"].Content);
+            Assert.Equal("Renamed", project.CopyTo().SlaveSettings["DEVICE_NAME"].Value);
         }
     }
 }
