@@ -227,7 +227,7 @@ namespace ET9300Utilities.ApplicationHandler
 				{
 					if(entryInfo == null)
 					{
-						// Only an entry that is not there fails here.
+						// Reached only when the object has no entry.
 						throw new Exception("PDOMapping was set before Object Type was specified (Line "+(i+1).ToString()+")");
 					}
 					// rpdo and tpdo mapping
