@@ -63,8 +63,10 @@ namespace ET9300Utilities.Tests.ProjectTests
 
             string newDir = TestData.NewFolder();
             ProjectData.WriteConfiguration(newDir, MainC, "<Migrations><Migration From=\"5.12\" To=\"5.13\"><InterfaceChanges HwInterface=\"true\" ApplInterface=\"false\"/>" +
-                "<Settings><Setting CodeDefine=\"NEW_FEATURE\" Type=\"new\" ValueType=\"bool\" Value=\"1\"/><Setting CodeDefine=\"EOE_SUPPORTED\" Type=\"delete\"/></Settings>migrate</Migration></Migrations>");
+                "<Settings><Setting CodeDefine=\"NEW_FEATURE\" Type=\"new\" ValueType=\"bool\" Value=\"1\"/><Setting CodeDefine=\"EOE_SUPPORTED\" Type=\"delete\"/></Settings>migrate</Migration>" +
+                "<Migration From=\"5.8\" To=\"5.9\"><InterfaceChanges HwInterface=\"false\" ApplInterface=\"false\"/>older</Migration></Migrations>");
             var newProject = new SlaveProject(newDir);
+            Assert.Equal("5.13", newProject.SettingsMigration.TargetVersion);
 
             MigrationResult result = newProject.AdaptProject(oldProject);
 
