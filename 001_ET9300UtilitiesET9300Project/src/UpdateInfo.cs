@@ -88,7 +88,15 @@ namespace ET9300Utilities.ET9300Project
       set;
     }
 
-    private static XmlSerializer InfoSerializer;
+    private static XmlSerializer _InfoSerializer;
+
+    /// <summary>
+    /// One serializer for Load and Save, created on first use.
+    /// </summary>
+    private static XmlSerializer InfoSerializer
+    {
+      get { return _InfoSerializer ?? (_InfoSerializer = new XmlSerializer(typeof(UpdateInfo), typeof(UpdateInfo).GetNestedTypes())); }
+    }
 
     /// <summary>
     /// A missing file gives null rather than an exception; FileShare.ReadWrite lets the file be
@@ -98,7 +106,7 @@ namespace ET9300Utilities.ET9300Project
     {
       if (!File.Exists(file))
         return null;
-      XmlSerializer xSerializer = InfoSerializer ?? (InfoSerializer = new XmlSerializer(typeof(UpdateInfo), typeof(UpdateInfo).GetNestedTypes()));
+      XmlSerializer xSerializer = InfoSerializer;
       using (FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
       {
         using (TextReader reader = new StreamReader(stream))
@@ -110,7 +118,7 @@ namespace ET9300Utilities.ET9300Project
 
     public static UpdateInfo Load(XmlDocument xDoc)
     {
-      XmlSerializer xSerializer = InfoSerializer ?? (InfoSerializer = new XmlSerializer(typeof(UpdateInfo), typeof(UpdateInfo).GetNestedTypes()));
+      XmlSerializer xSerializer = InfoSerializer;
       using (TextReader reader = new StringReader(xDoc.OuterXml))
       {
         return xSerializer.Deserialize(reader) as UpdateInfo;
@@ -119,7 +127,7 @@ namespace ET9300Utilities.ET9300Project
 
     public void Save(string file)
     {
-      XmlSerializer xSerializer = InfoSerializer ?? (InfoSerializer = new XmlSerializer(typeof(UpdateInfo), typeof(UpdateInfo).GetNestedTypes()));
+      XmlSerializer xSerializer = InfoSerializer;
       // FileMode.Create truncates any existing file, so a failed serialization leaves a partial
       // file behind.
       using (FileStream stream = new FileStream(file, FileMode.Create, FileAccess.Write))
