@@ -503,17 +503,17 @@ namespace ET9300Utilities.ApplicationHandler
             {
                 return true;
             }
-            if (id >= 0x0030 && id <= 0x0037)
+            if (id >= DataTypeBit1 && id <= DataTypeBit8)
             {
                 return true;
             }
             switch (id)
             {
-                case 0x0001: // Boolean
-                case 0x002D: // BitArr8
-                case 0x0002: // Integer8
-                case 0x0005: // Unsigned8
-                case 0x001E: // Byte
+                case DataTypeBoolean:
+                case DataTypeBitArr8:
+                case DataTypeInteger8:
+                case DataTypeUnsigned8:
+                case DataTypeByte:
                     return true;
             }
             return false;

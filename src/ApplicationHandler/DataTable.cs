@@ -86,7 +86,7 @@ namespace ET9300Utilities.ApplicationHandler
             {
                 var dr = new DataRow(cols);
 
-                for (int y = 0; y < (long)cols; y++)
+                for (int y = 0; y < cols; y++)
                 {
                     var v = data[n + 1, y + 1] as string;
                     // Values that are not strings are converted with ToString, for example numeric
@@ -129,7 +129,7 @@ namespace ET9300Utilities.ApplicationHandler
             {
                 var dr = new DataRow(cols);
 
-                for (int y = 0; y < (long)cols; y++)
+                for (int y = 0; y < cols; y++)
                 {
                     if (StringIsEmpty(data[n, y]))
                     {

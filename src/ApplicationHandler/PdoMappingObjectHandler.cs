@@ -305,7 +305,7 @@ namespace ET9300Utilities.ApplicationHandler
 
                 // make sure the referring entry is not overridden when the next max
                 // entries exceeds
-                ushort lastEntryIdxForRestore = (ushort)lastMapIdx;
+                ushort lastEntryIdxForRestore = lastMapIdx;
                 uint bitCounterForRestore = bitCounter;
 
                 // next ref entry
