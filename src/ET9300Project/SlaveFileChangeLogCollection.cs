@@ -44,7 +44,7 @@ namespace ET9300Utilities.ET9300Project {
             // Entries are disposed and their slots set to null, but Count stays the same.
             for (int i = 0; i < this.Count ; i++) {
                 if (this[i] != null)
-                    ((SlaveFileChangeLog)this[i]).Dispose();
+                    this[i].Dispose();
                 this[i] = null;
             }
         }

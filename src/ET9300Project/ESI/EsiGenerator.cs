@@ -937,14 +937,14 @@ namespace ET9300Utilities.ET9300Project.ESI
             typename = objectlist.Name;
             moduleNode = moduleDoc.CreateElement("Module");
             // ModuleIdent
-            typeElement = (XmlElement)moduleDoc.CreateElement("Type");
+            typeElement = moduleDoc.CreateElement("Type");
             typeElement.Attributes.Append(moduleDoc.CreateAttribute("ModuleIdent"));
             typeElement.Attributes["ModuleIdent"].Value = string.Format("#x{0:X08}", objectlist.ModuleIdent);
             typeElement.AppendChild(moduleDoc.CreateTextNode(typename));
             moduleNode.AppendChild(typeElement);
 
             // ModuleName
-            typeElement = (XmlElement)moduleDoc.CreateElement("Name");
+            typeElement = moduleDoc.CreateElement("Name");
             typeElement.AppendChild(moduleDoc.CreateTextNode(typename));
             moduleNode.AppendChild(typeElement);
             XmlAttribute attr;
@@ -984,7 +984,7 @@ namespace ET9300Utilities.ET9300Project.ESI
                 }
             }
             
-            typeElement = (XmlElement)moduleDoc.CreateElement("Profile");
+            typeElement = moduleDoc.CreateElement("Profile");
 
             if (objectlist.DeviceProfile != 0)
             {
@@ -1809,7 +1809,7 @@ namespace ET9300Utilities.ET9300Project.ESI
                         {
                             if (slotsele.Attributes.Count > 0)
                             {
-                                xmlattr = (XmlAttribute)slotsele.Attributes.InsertBefore(xEsiDoc.CreateAttribute("DownloadModuleIdentList"), slotsele.Attributes[0]);
+                                xmlattr = slotsele.Attributes.InsertBefore(xEsiDoc.CreateAttribute("DownloadModuleIdentList"), slotsele.Attributes[0]);
                             }
                             else
                             {
