@@ -362,7 +362,7 @@ namespace ET9300Utilities.ET9300Project
         /// </summary>
         internal EsiFragmentValue(ESITypeValue esivalue, SlaveSettingCollection settings)
         {
-            SetDefualtValues();
+            SetDefaultValues();
             this._ActiveExpression = esivalue.ActiveExpression;
             this._XmlValues = esivalue.Value;
         }
@@ -373,7 +373,7 @@ namespace ET9300Utilities.ET9300Project
         /// <param name="fragmentvaluenode"></param>
         internal EsiFragmentValue(XmlNode fragmentvaluenode, SlaveSettingCollection settings)
         {
-            SetDefualtValues();
+            SetDefaultValues();
             if (fragmentvaluenode.Name == "Value")
             {
                 XmlAttribute xActivationAtt = fragmentvaluenode.Attributes["ActiveExpression"];
@@ -393,7 +393,7 @@ namespace ET9300Utilities.ET9300Project
             }
         }
 
-        private void SetDefualtValues()
+        private void SetDefaultValues()
         {
             _ActiveExpression = string.Empty;
             _XmlValues = null;

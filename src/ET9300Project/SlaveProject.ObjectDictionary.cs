@@ -404,20 +404,20 @@ namespace ET9300Utilities.ET9300Project
 
                 // The value is a uint, so "<= 0" only matches zero. A zero time gives no default;
                 // any other value is stored swapped, like the identity entries.
-                var numStr0 = Convert.ToUInt32(SlaveSettings[SettingNames.MinPdCycleTime].FormattedValue);
+                var outputMinCycleTime = Convert.ToUInt32(SlaveSettings[SettingNames.MinPdCycleTime].FormattedValue);
                 obj.AddEntry(new EntryInfo(obj, 5, "Minimum Cycle Time", "UINT32", EntryFlags.RO
-                                                                                , numStr0 <= 0 ? null : BaseDataTypeHandler.uintSwap(numStr0).ToString("X8")));
+                                                                                , outputMinCycleTime <= 0 ? null : BaseDataTypeHandler.uintSwap(outputMinCycleTime).ToString("X8")));
 
-                var numStr1 = Convert.ToUInt32(SlaveSettings[SettingNames.OutputCalcAndCopyTime].FormattedValue);
+                var outputCalcAndCopyTime = Convert.ToUInt32(SlaveSettings[SettingNames.OutputCalcAndCopyTime].FormattedValue);
                 obj.AddEntry(new EntryInfo(obj, 6, "Calc and Copy Time", "UINT32", EntryFlags.RO
-                                                                                , numStr1 <= 0 ? null : BaseDataTypeHandler.uintSwap(numStr1).ToString("X8")));
+                                                                                , outputCalcAndCopyTime <= 0 ? null : BaseDataTypeHandler.uintSwap(outputCalcAndCopyTime).ToString("X8")));
 
                 obj.AddEntry(EntryInfo.CreatePadding(obj, 7, 32));
                 obj.AddEntry(new EntryInfo(obj, 8, "Get Cycle Time", "UINT16", EntryFlags.RW, null));
 
-                var numStr2 = Convert.ToUInt32(SlaveSettings[SettingNames.OutputDelayTime].FormattedValue);
+                var outputDelayTime = Convert.ToUInt32(SlaveSettings[SettingNames.OutputDelayTime].FormattedValue);
                 obj.AddEntry(new EntryInfo(obj, 9, "Delay Time", "UINT32", EntryFlags.RO
-                                                                                , numStr2 <= 0 ? null : BaseDataTypeHandler.uintSwap(numStr2).ToString("X8")));
+                                                                                , outputDelayTime <= 0 ? null : BaseDataTypeHandler.uintSwap(outputDelayTime).ToString("X8")));
 
                 obj.AddEntry(new EntryInfo(obj, 10, "Sync0 Cycle Time", "UINT32", EntryFlags.RW, null));
 
@@ -501,20 +501,20 @@ namespace ET9300Utilities.ET9300Project
 
                 // The same MinPdCycleTime setting feeds both 0x1C32 and 0x1C33, so both objects
                 // report the same minimum.
-                var numStr3 = Convert.ToUInt32(SlaveSettings[SettingNames.MinPdCycleTime].FormattedValue);
+                var inputMinCycleTime = Convert.ToUInt32(SlaveSettings[SettingNames.MinPdCycleTime].FormattedValue);
                 obj.AddEntry(new EntryInfo(obj, 0x5, "Minimum Cycle Time", "UINT32", EntryFlags.RO
-                                                                                , numStr3 <= 0 ? null : BaseDataTypeHandler.uintSwap(numStr3).ToString("X8")));
+                                                                                , inputMinCycleTime <= 0 ? null : BaseDataTypeHandler.uintSwap(inputMinCycleTime).ToString("X8")));
 
-                var numStr4 = Convert.ToUInt32(SlaveSettings[SettingNames.InputCalcAndCopyTime].FormattedValue);
+                var inputCalcAndCopyTime = Convert.ToUInt32(SlaveSettings[SettingNames.InputCalcAndCopyTime].FormattedValue);
                 obj.AddEntry(new EntryInfo(obj, 0x6, "Calc and Copy Time", "UINT32", EntryFlags.RO
-                                                                                , numStr4 <= 0 ? null : BaseDataTypeHandler.uintSwap(numStr4).ToString("X8")));
+                                                                                , inputCalcAndCopyTime <= 0 ? null : BaseDataTypeHandler.uintSwap(inputCalcAndCopyTime).ToString("X8")));
 
                 obj.AddEntry(EntryInfo.CreatePadding(obj, 0x7, 32));
                 obj.AddEntry(new EntryInfo(obj, 0x8, "Get Cycle Time", "UINT16", EntryFlags.RW, null));
 
-                var numStr5 = Convert.ToUInt32(SlaveSettings[SettingNames.InputDelayTime].FormattedValue);
+                var inputDelayTime = Convert.ToUInt32(SlaveSettings[SettingNames.InputDelayTime].FormattedValue);
                 obj.AddEntry(new EntryInfo(obj, 0x9, "Delay Time", "UINT32", EntryFlags.RO
-                                                                                , numStr5 <= 0 ? null : BaseDataTypeHandler.uintSwap(numStr5).ToString("X8")));
+                                                                                , inputDelayTime <= 0 ? null : BaseDataTypeHandler.uintSwap(inputDelayTime).ToString("X8")));
 
                 obj.AddEntry(new EntryInfo(obj, 0xa, "Sync0 Cycle Time", "UINT32", EntryFlags.RW, null));
 
