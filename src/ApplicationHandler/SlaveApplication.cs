@@ -407,9 +407,9 @@ namespace ET9300Utilities.ApplicationHandler
             ushort usLength = 0;
             if (ObjectDictionary.Contains(SmAssignObj))
             {
-                foreach (EntryInfo e1 in ObjectDictionary[SmAssignObj].Entries.Where(x => (x.Subindex > 0) && (!string.IsNullOrEmpty(x.DefaultData))).ToArray())
+                foreach (EntryInfo assignEntry in ObjectDictionary[SmAssignObj].Entries.Where(x => (x.Subindex > 0) && (!string.IsNullOrEmpty(x.DefaultData))).ToArray())
                 {
-                    ushort? usIdx = (ushort?)e1.DefaultValue;
+                    ushort? usIdx = (ushort?)assignEntry.DefaultValue;
                     if (usIdx == null) continue;
                     if (usIdx == 0) continue;
                     // When the assigned index is in the device dictionary, it is a device PDO.
@@ -417,9 +417,9 @@ namespace ET9300Utilities.ApplicationHandler
                     if (ObjectDictionary.Contains(usIdx.Value))
                     {
                         // normal PDO module - add up all mapped objects from that module
-                        foreach (EntryInfo e2 in ObjectDictionary[usIdx.Value].Entries.Where(x => (x.Subindex > 0) && (!string.IsNullOrEmpty(x.DefaultData))).ToArray())
+                        foreach (EntryInfo mapEntry in ObjectDictionary[usIdx.Value].Entries.Where(x => (x.Subindex > 0) && (!string.IsNullOrEmpty(x.DefaultData))).ToArray())
                         {
-                            uint? ulMap = (uint?)e2.DefaultValue;
+                            uint? ulMap = (uint?)mapEntry.DefaultValue;
                             ushort usT = 0;
                             if (ulMap > 0)
                                 usT = (ushort?)(ulMap & 0xFF) ?? 0;
@@ -428,25 +428,25 @@ namespace ET9300Utilities.ApplicationHandler
                     }
                     else if (ContainsModules && ObjectDictionary.Contains(0xF030))
                     {
-                        foreach (EntryInfo e3 in ObjectDictionary[(ushort)0xF030].Entries)
+                        foreach (EntryInfo slotEntry in ObjectDictionary[(ushort)0xF030].Entries)
                         {
-                            if (e3.Subindex != 0)
+                            if (slotEntry.Subindex != 0)
                             {
-                                uint? nModId = (uint?)e3.DefaultValue;
+                                uint? nModId = (uint?)slotEntry.DefaultValue;
                                 if ((nModId > 0) && ModuleDictionaries.Contains(nModId))
                                 {
                                     // The index is undone back to the module's own PDO index by
                                     // removing the slot offset for this 0xF030 subindex. With an
                                     // increment of 0x10, index 0x1A20 in slot 3 becomes 0x1A20 - 2
                                     // * 0x10 = 0x1A00.
-                                    int? usN = usIdx - ((e3.Subindex - 1) * ObjectDictionary.PdoMappingObjectIndexIncrement);
+                                    int? usN = usIdx - ((slotEntry.Subindex - 1) * ObjectDictionary.PdoMappingObjectIndexIncrement);
                                     ushort usIndex = (ushort)usN;
                                     var mod = ModuleDictionaries[nModId];
                                     if (mod.Contains(usIndex))
                                     {
-                                        foreach (EntryInfo e4 in mod[usIndex].Entries.Where(x => (x.Subindex > 0) && (!string.IsNullOrEmpty(x.DefaultData))).ToArray())
+                                        foreach (EntryInfo moduleMapEntry in mod[usIndex].Entries.Where(x => (x.Subindex > 0) && (!string.IsNullOrEmpty(x.DefaultData))).ToArray())
                                         {
-                                            uint? ulMap = (uint?)e4.DefaultValue;
+                                            uint? ulMap = (uint?)moduleMapEntry.DefaultValue;
                                             ushort usT = 0;
                                             if (ulMap > 0)
                                                 usT = (ushort?)(ulMap & 0xFF) ?? 0;
