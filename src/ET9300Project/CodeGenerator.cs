@@ -351,9 +351,9 @@ namespace ET9300Utilities.ET9300Project
                     {
                         // DefineGroup may be a value type, so the element is modified through an
                         // array and the list is rebuilt to keep the change.
-                        DefineGroup[] list2 = GroupList.ToArray();
-                        list2[GroupIndex].SettingList.Add(setting);
-                        GroupList = list2.ToList();
+                        DefineGroup[] groupArray = GroupList.ToArray();
+                        groupArray[GroupIndex].SettingList.Add(setting);
+                        GroupList = groupArray.ToList();
                     }
                     else
                     {

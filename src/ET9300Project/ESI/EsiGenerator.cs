@@ -1584,26 +1584,26 @@ namespace ET9300Utilities.ET9300Project.ESI
                 }
 
             }
-            XmlNode node1;
-            node1 = devChild.SelectSingleNode("RxPdo");
-            if (node1 == null)
+            XmlNode followingNode;
+            followingNode = devChild.SelectSingleNode("RxPdo");
+            if (followingNode == null)
             {
-                node1 = devChild.SelectSingleNode("TxPdo");
-                if (node1 == null)
+                followingNode = devChild.SelectSingleNode("TxPdo");
+                if (followingNode == null)
                 {
-                    node1 = devChild.SelectSingleNode("Mailbox");
-                    if (node1 == null)
+                    followingNode = devChild.SelectSingleNode("Mailbox");
+                    if (followingNode == null)
                     {
-                        node1 = devChild.SelectSingleNode("DC");
-                        if (node1 == null)
+                        followingNode = devChild.SelectSingleNode("DC");
+                        if (followingNode == null)
                         {
-                            node1 = devChild.SelectSingleNode("Slots");
-                            if (node1 == null)
+                            followingNode = devChild.SelectSingleNode("Slots");
+                            if (followingNode == null)
                             {
-                                node1 = devChild.SelectSingleNode("ESC");
-                                if (node1 == null)
+                                followingNode = devChild.SelectSingleNode("ESC");
+                                if (followingNode == null)
                                 {
-                                    node1 = devChild.SelectSingleNode("EEPROM");
+                                    followingNode = devChild.SelectSingleNode("EEPROM");
                                 }
                             }
                         }
@@ -1611,7 +1611,7 @@ namespace ET9300Utilities.ET9300Project.ESI
                     }
                 }
             }
-            if (node1 == null)
+            if (followingNode == null)
             {
                 throw new XmlException("Failed to get element following the RxPdo/TxPdo Elements");
             }
@@ -1629,7 +1629,7 @@ namespace ET9300Utilities.ET9300Project.ESI
                             SmList.Add(4);
                             break;
                     }
-                    devChild.InsertBefore(xEsiDoc.ImportNode(node, true), node1);
+                    devChild.InsertBefore(xEsiDoc.ImportNode(node, true), followingNode);
                 }
             }
             // The SyncManager types are written to 0x1C00 in the order the SyncManagers appear: 1
@@ -1967,12 +1967,12 @@ namespace ET9300Utilities.ET9300Project.ESI
                     // plain ProfileNo.
                     if (ModuleOd.ModuleProfile != 0 && ModuleOd.ModuleProfile != 0xFFFF)
                     {
-                        XmlNode newNode2 = xModule.OwnerDocument.CreateElement("ChannelInfo");
-                        newNode2.AppendChild(newNode);
+                        XmlNode channelInfoNode = xModule.OwnerDocument.CreateElement("ChannelInfo");
+                        channelInfoNode.AppendChild(newNode);
                         newNode = xModule.OwnerDocument.CreateElement("AddInfo");
                         newNode.InnerText = ModuleOd.ModuleProfile.ToString();
-                        newNode2.AppendChild(newNode);
-                        deviceProfile.AppendChild(newNode2);
+                        channelInfoNode.AppendChild(newNode);
+                        deviceProfile.AppendChild(channelInfoNode);
                     }
                     else
                     {
